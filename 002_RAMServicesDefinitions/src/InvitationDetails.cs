@@ -1,0 +1,11 @@
+using System;
+
+namespace RAMServices.Definitions
+{
+    [Serializable()]
+    public struct InvitationDetails
+    {
+        public XMLRType XMLRInfo;
+        public string UserName;
+    }
+}

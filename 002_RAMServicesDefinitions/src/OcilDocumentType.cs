@@ -1,0 +1,11 @@
+using System;
+
+namespace RAMServices.Definitions
+{
+    [Serializable()]
+    public struct OcilDocumentType
+    {
+        public Guid OcilId;
+        public String Title;
+    }
+}

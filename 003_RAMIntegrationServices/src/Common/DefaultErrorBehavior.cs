@@ -1,0 +1,23 @@
+using RAM.IntegrationServices.Interfaces.Interfaces;
+using dbman;
+using Core;
+using RAM.IntegrationServices.Interfaces.DataContracts;
+using System.Security.Principal;
+using RAM.IntegrationServices.Buisness;
+using ErrorLogger.Analyzers;
+using RAM.IntegrationServices.Common.Exceptions;
+using System.Net.NetworkInformation;
+using System.DirectoryServices.AccountManagement;
+
+namespace RAM.IntegrationServices.Common
+{
+    /// <summary>
+    /// Chooses what happens when no context is available: throw an error, or continue without
+    /// impersonating.
+    /// </summary>
+    public enum DefaultErrorBehavior
+    {
+        ThrowErrorIfNoContext,
+        DoNotImpersonateIfNoContext
+    }
+}

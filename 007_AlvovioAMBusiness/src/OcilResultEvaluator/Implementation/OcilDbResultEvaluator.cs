@@ -1,0 +1,48 @@
+using System.Data;
+using System.Data.SqlClient;
+using Alvovio.CSM.AssetSystem.Repository.Interfaces;
+using Alvovio.CSM.AssetSystem.CoreLib.Interfaces;
+using Alvovio.CSM.AssetSystem.AccessControl;
+using Alvovio.CSM.AssetSystem.CoreLib.Helper;
+using Alvovio.CSM.AssetSystem.FilterEngine.EngineConsts;
+using Alvovio.CSM.AssetSystem.CoreLib.UserContextService;
+using System;
+
+using Alvovio.CSM.AssetSystem.DataAccess.DAOInterfaces;
+using Alvovio.CSM.AssetSystem.DataAccess.Implementation;
+using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces.Services;
+using Alvovio.CSM.AssetSystem.ServiceLocator;
+using Alvovio.AM.Business.OcilResultEvaluator.Interfaces;
+
+namespace Alvovio.AM.Business.OcilResultEvaluator.Implementation
+{
+    /// <summary>
+    /// Scores a single result by running RAM.EvaluateResult for its GUID.
+    /// </summary>
+    public class OcilDbResultEvaluator : IOcilResultEvaluator
+    {
+        private Guid m_resultGuid;
+
+        public OcilDbResultEvaluator(Guid resultGuid)
+        {
+            m_resultGuid = resultGuid;
+        }
+
+        public void Evaluate()
+        {
+            using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
+            {
+                using (var cmd = SQLHelper.GetCommand("RAM.EvaluateResult", ctx.Connection))
+                {
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    // The timeout is 600 seconds instead of the ADO.NET default of 30, because
+                    // scoring may run long.
+                    cmd.CommandTimeout = 600;
+                    cmd.Parameters.AddWithValue("@ResultId", m_resultGuid).DbType = DbType.Guid;
+                    var args = new DataPortalHookArgs(cmd);
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+    }
+}
