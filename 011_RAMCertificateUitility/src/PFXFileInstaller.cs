@@ -33,8 +33,7 @@ namespace RAM.CertificateUitility
             Logger.Instance.Verbose("Attempting to install the p12 file. Validating the arguments received");
             Validate(PFXFileName, PFXFilePassword);
             Logger.Instance.Verbose("Sucessfully validated the arguments for p12 file install");
-            X509Certificate2 certificateToInstall = new X509Certificate2();
-            certificateToInstall.Import(PFXFileName,
+            X509Certificate2 certificateToInstall = new X509Certificate2(PFXFileName,
                                             PFXFilePassword,
                                             X509KeyStorageFlags);
 

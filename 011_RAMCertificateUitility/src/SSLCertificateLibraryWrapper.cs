@@ -4,7 +4,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using Alvovio.CSM.Certificates;
 
-using Alvovio.CSM.ManagementServices.CAClient;
 
 using Alvovio.CSM.ManagementServices.LocalInstall;
 

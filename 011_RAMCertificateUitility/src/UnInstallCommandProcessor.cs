@@ -1,5 +1,4 @@
 using System;
-using Alvovio.CSM.Reusables;
 using Alvovio.CSM.Reusables.Validation;
 
 namespace RAM.CertificateUitility

@@ -18,9 +18,17 @@ namespace RAM.Tests
 
         public static Run Start(string exe, string workDir, IDictionary<string, string> env, params string[] args)
         {
-            var line = new System.Text.StringBuilder(Quote(Exe(exe)));
+            var all = new List<string> { Exe(exe) };
+            all.AddRange(args);
+            return Launch("mono", workDir, env, all.ToArray());
+        }
+
+        /// <summary>Starts any command with the arguments quoted one by one.</summary>
+        public static Run Launch(string file, string workDir, IDictionary<string, string> env, params string[] args)
+        {
+            var line = new System.Text.StringBuilder();
             foreach (var a in args) line.Append(' ').Append(Quote(a));
-            var psi = new ProcessStartInfo("mono", line.ToString())
+            var psi = new ProcessStartInfo(file, line.ToString())
             {
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
@@ -33,7 +41,7 @@ namespace RAM.Tests
             {
                 var err = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
-                if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(exe); }
+                if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(file); }
                 return new Run { ExitCode = p.ExitCode, Output = output + err.Result };
             }
         }
