@@ -3,7 +3,6 @@ using System.Data;
 using System.ComponentModel;
 using Csla;
 using Csla.Data;
-using RAM.Business;
 
 
 

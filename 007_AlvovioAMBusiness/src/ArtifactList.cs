@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.ComponentModel;
 using Csla;
 using Csla.Data;
-using RAM.Business;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml;

@@ -9,10 +9,7 @@ using System.Data;
 using Alvovio.AM.Util;
 using System.Xml.Linq;
 using System.DirectoryServices;
-using Alvovio.CSM.AssetSystem.AssetInterfaces;
 using System.ServiceModel;
-using Alvovio.CSM.FolderInterfaces;
-using Alvovio.AM.Proxy;
 
 
 namespace Alvovio.AM.Business

@@ -11,7 +11,6 @@ using System.Xml.Xsl;
 using Alvovio.Logging;
 using System.ServiceModel;
 using Alvovio.AM.Business.Utils;
-using Alvovio.AM.Util.Utils.WCF;
 using System.IO;
 using RAM.AssetSystemLib;
 using System.Security.Cryptography;
@@ -19,14 +18,8 @@ using RAMServices.Client;
 using RAMServices.Definitions;
 using System.Security.Cryptography.X509Certificates;
 using Alvovio.AM.Business.AMAssetSystem;
-using Alvovio.CSM.FolderInterfaces.BizLayerInterface;
-using Alvovio.COMMON.Util.FileIO;
 using Alvovio.AM.Business.DTO;
-using Alvovio.AM.ObjectModel;
 using System.Net.Mail;
-using Alvovio.AM.Util.Logging;
-using Alvovio.AM.Business.Utils.Auth;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 
 namespace Alvovio.AM.Business
 {

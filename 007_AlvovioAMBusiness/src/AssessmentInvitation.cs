@@ -2,12 +2,9 @@
 
 using System;
 using Csla;
-using Alvovio.CSM.Utility;
 using System.Data.SqlClient;
 using Csla.Data;
-using RAM.Services;
 using System.Data;
-using Alvovio.CSM.AuthManager;
 using System.Xml.Xsl;
 using System.Linq;
 using System.Text;

@@ -22,7 +22,7 @@ namespace Alvovio.AM.Business
         [DataMember]
         public AssetType Type { get; set; }
         [DataMember]
-        public Alvovio.AM.Business.AMAssetSystem.UserInfo Owner { get;set;}
+        public Alvovio.AM.Business.UserInfo Owner { get;set;}
         [DataMember]
         public List<AssetInfo> ChildList {get;set;}
         /// <summary>

@@ -4,16 +4,7 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using Csla;
 using Csla.Data;
-using Alvovio.CSM.Portal.DataAccess;
-using Alvovio.CSM.AssetSystem.Business;
-using Alvovio.CSM.AssetSystem.Business.Asset;
-using Alvovio.CSM.AssetSystem.Business.DataArtifact;
-using Alvovio.CSM.AssetSystem.Business.FilterColumn;
-using Alvovio.CSM.Asset.Util.GenericList;
-using RAM.BizLayer.Util;
-using Alvovio.RA.Workflow.Entity.Util;
 using System.Xml.Serialization;
-using Alvovio.CSM.AssetSystem.Business.Utils;
 
 namespace Alvovio.AM.Business
 {

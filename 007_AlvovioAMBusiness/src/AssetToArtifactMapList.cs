@@ -3,9 +3,6 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using Csla;
 using Csla.Data;
-using Alvovio.CSM.FolderInterfaces.DataAccess;
-using Alvovio.CSM.FolderInterfaces.Reporting.Entity;
-using PostFix.BizLayer;
 
 namespace Alvovio.AM.Business
 {

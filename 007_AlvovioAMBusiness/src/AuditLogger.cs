@@ -6,8 +6,6 @@ using System.Data;
 using Alvovio.AM.Business.AMAssetSystem;
 using System.Security.Principal;
 using RAMServices.Client;
-using RAMServices.Definitions.Resource.Asset;
-using RAMServices.Definitions.Resource.Common;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Alvovio.AM.Util;

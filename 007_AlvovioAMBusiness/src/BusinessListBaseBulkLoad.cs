@@ -30,6 +30,29 @@ namespace Alvovio.AM.Business
         {
 
         }
+
+        /// <summary>
+        /// Saves the children: the removed ones are deleted one by one, the new ones are inserted
+        /// together by BulkLoadChildren, and the changed ones are updated one by one.
+        /// </summary>
+        protected void Child_BulkUpdate()
+        {
+            foreach (C child in DeletedList)
+                DataPortal.UpdateChild(child);
+            DeletedList.Clear();
+
+            List<C> insertList = new List<C>();
+            foreach (C child in this)
+                if (child.IsNew)
+                    insertList.Add(child);
+            BulkLoadChildren(insertList);
+            foreach (C child in insertList)
+                MarkChildOld(child);
+
+            foreach (C child in this)
+                if (child.IsDirty)
+                    DataPortal.UpdateChild(child);
+        }
     }
 
     /// <summary>

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
-using DAOMetaBusiness;
 using Csla;
 using Csla.Data;
 using System.Xml.Linq;
 
 using Alvovio.Logging;
 using System.Data;
-using Alvovio.CSM.FolderInterfaces;
 using System.ServiceModel;
-using AMXMLTags = global::Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces.AMXMLTags; 
 
 namespace Alvovio.AM.Business
 {

@@ -10,7 +10,6 @@ using System.Security.Principal;
 using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
-using Alvovio.AM.Util.Utilities;
 
 using Alvovio.AM.Util;
 namespace Alvovio.AM.Business

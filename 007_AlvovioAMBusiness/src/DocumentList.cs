@@ -5,7 +5,6 @@ using Csla;
 using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
-using Alvovio.AM.Util.Utilities;
 using Alvovio.AM.Util;
 namespace Alvovio.AM.Business
 {

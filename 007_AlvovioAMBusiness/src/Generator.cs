@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using Csla.Data;
 using Alvovio.AM.Util;
 using Alvovio.Logging;
-using Alvovio.AM.Util.XMLInterFace;
 using System.Xml.Linq;
 using System.Text;
 using System.Reflection;

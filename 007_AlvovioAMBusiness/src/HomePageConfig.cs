@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Csla.Data;
 using System.Security.Permissions;
 using System.Web;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 
 namespace Alvovio.AM.Business
 {

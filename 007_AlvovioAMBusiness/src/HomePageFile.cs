@@ -5,7 +5,6 @@ using System.Security.Permissions;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 
 namespace Alvovio.AM.Business
 {

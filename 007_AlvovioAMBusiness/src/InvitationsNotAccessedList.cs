@@ -1,7 +1,6 @@
 using System;
 using Csla;
 using Csla.Data;
-using AM.Business.Security;
 using System.Data.SqlClient;
 
 namespace Alvovio.AM.Business

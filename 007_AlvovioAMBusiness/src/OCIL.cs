@@ -9,12 +9,10 @@ using System.Text;
 using Csla;
 using Csla.Validation;
 using Csla.Data;
-using Alvovio.AM.Business.Common;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using Alvovio.AM.Business.Utils.Unicode;
-using Alvovio.AM.Util.Common;
 using System.IO;
 using Alvovio.AM.Util;
 

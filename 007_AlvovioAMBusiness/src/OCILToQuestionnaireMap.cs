@@ -4,7 +4,6 @@ namespace Alvovio.AM.Business
 	using System.Data;
 	using System.Data.SqlTypes;
 
-	using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 	using Csla;
 	using Csla.Data;
 	using System.Data.SqlClient;

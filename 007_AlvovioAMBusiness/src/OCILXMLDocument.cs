@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Alvovio.CSM.AssetSystem.CoreLib.Interfaces;
 using Alvovio.AM.Util;
 using System.IO;
 

@@ -6,10 +6,6 @@ using System.ComponentModel.DataAnnotations;
 using Csla.Serialization;
 using System.Data.SqlClient;
 using System.Security.Principal;
-using Alvovio.CSM.PSO;
-using RAMServices.Common;
-using RAMServices;
-using Alvovio.CSM.Actions;
 
 namespace Alvovio.AM.Business
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Alvovio.AM.Util;
 using System.Text.RegularExpressions;
-using Alvovio.CSM.AssetSystem.CoreLib.Helper;
 
 namespace Alvovio.AM.Business
 {

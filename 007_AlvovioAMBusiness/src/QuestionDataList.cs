@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using Csla;
 using Csla.Data;
-using Alvovio.CSM.QuestionnaireDataAccess;
-using Alvovio.CSM.Utility;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;

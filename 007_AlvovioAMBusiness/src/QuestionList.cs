@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using Csla;
 using Csla.Data;
 using Alvovio.Logging;
-using OcilDB;
 using System.Xml.Linq;
 using System.Linq;
 #endregion

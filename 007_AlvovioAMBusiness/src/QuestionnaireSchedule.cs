@@ -5,8 +5,6 @@ using Csla.Serialization;
 using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
-using Alvovio.CSM.FolderInterfaces;
-using Alvovio.CSM.FolderInterfaces.Business;
 using System.IO;
 using System.Text;
 using System.Linq;

@@ -12,7 +12,6 @@ using Csla;
 using Csla.Serialization;
 using Csla.Validation;
 using Csla.Data;
-using RAM.AssetSystem.DALRAM;
 using Alvovio.AM.Util;
 using Alvovio.Logging;
 

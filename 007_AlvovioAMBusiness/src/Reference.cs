@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using Csla;
 using Csla.Data;
-using Alvovio.CSM.AssetSystem;
 using Alvovio.AM.Util;
 using Alvovio.Logging;
 

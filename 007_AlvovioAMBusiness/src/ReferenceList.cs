@@ -6,7 +6,6 @@ using System.Data.Common;
 using Csla;
 using Csla.Data;
 using System.Collections.Generic;
-using Alvovio.CSM.AssetSystem;
 using Alvovio.AM.Util;
 using System.Xml.Linq;
 using Alvovio.Logging;

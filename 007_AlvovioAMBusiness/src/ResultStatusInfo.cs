@@ -1,6 +1,5 @@
 using System;
 using Csla;
-using Alvovio.CSM.AssetSystem.DataAccess;
 using System.Data.SqlClient;
 using System.Data;
 using Csla.Data;

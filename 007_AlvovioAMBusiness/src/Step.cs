@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Csla;
 using Csla.Data;
-using RAM.Util;
 using System.DirectoryServices;
 using System.Security.Principal;
 using System.Security.AccessControl;

@@ -6,12 +6,7 @@ using System.Data;
 using Csla.Data;
 using System.Transactions;
 using RAMServices.Definitions;
-using Alvovio.CSM.DataAccessLayer;
-using Alvovio.CSM.AssetSystem.DataAccess;
 using System.Data.SqlTypes;
-using Alvovio.CSM.AssetSystem.Definitions;
-using Alvovio.CSM.AssetSystem;
-using Alvovio.CSM.AssetSystem.AssetBusinessLayer;
 using System.ServiceModel;
 using RAMServices.Client;
 

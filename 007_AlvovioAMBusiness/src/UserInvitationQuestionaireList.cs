@@ -8,9 +8,6 @@ using Csla.Serialization;
 using System.Data.SqlClient;
 using System.Data;
 using System.Security.Principal;
-using Alvovio.CSM.PSO;
-using RAMServices.Common;
-using RAMServices;
 using RAMServices.Definitions;
 
 namespace Alvovio.AM.Business

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Csla;
 using Csla.Data;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
-using Alvovio.CSM.FolderInterfaces;
 using Alvovio.AM.Util;
 using Alvovio.Logging;
 

@@ -6,15 +6,10 @@ using System.Data.SqlClient;
 using Csla;
 using Csla.Data;
 using Alvovio.Logging;
-using Alvovio.CSM.FolderInterfaces;
 using RAMServices.Client;
 using System.Xml.Serialization;
-using Alvovio.CSM.AssetSystem;
-using RAM.Assets.Repository;
 
-using AssetBizService = RAM.Assets.Business.Service;
 using RAMServices.Definitions;
-using RAMServices;
 using System.IO;
 using Alvovio.AM.Util;
 using System.Data.Common;

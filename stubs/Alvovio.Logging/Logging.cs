@@ -27,6 +27,7 @@ namespace Alvovio.Logging
         void Verbose(string format, params object[] args);
         void Message(string format, params object[] args);
         void Warning(string format, params object[] args);
+        void Warning(Exception exception);
         void Error(string format, params object[] args);
         void Error(Exception exception);
         void Error(Exception exception, string format, params object[] args);
@@ -87,6 +88,8 @@ namespace Alvovio.Logging
         public void Message(string format, params object[] args) { Write(LogMessageLevels.Information, format, args); }
 
         public void Warning(string format, params object[] args) { Write(LogMessageLevels.Warning, format, args); }
+
+        public void Warning(Exception exception) { Write(LogMessageLevels.Warning, "{0}", exception); }
 
         public void Error(string format, params object[] args) { Write(LogMessageLevels.Error, format, args); }
 

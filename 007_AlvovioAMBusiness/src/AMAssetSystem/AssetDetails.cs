@@ -2,7 +2,6 @@ namespace Alvovio.AM.Business.AMAssetSystem
 {
     using System;
     using System.Runtime.Serialization;
-    using Alvovio.CSM.Utilities;
 
     #region Usage
 

@@ -8,7 +8,6 @@ namespace Alvovio.AM.Business.AMAssetSystem
     using Logging;
     using System.Web;
     using Alvovio.AM.Business.ADModel;
-    using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 
     /// <summary>
     /// Business Logic Layer for Asset Info extraction and resolution

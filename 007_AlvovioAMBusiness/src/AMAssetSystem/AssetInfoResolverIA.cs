@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.Web;
 using RAM.AssetSystemLib;
 using Alvovio.AM.Business.ADModel;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 using Alvovio.Logging;
 
 namespace Alvovio.AM.Business.AMAssetSystem

@@ -1,8 +1,5 @@
 using System;
-using RAMServices.Definitions.Resource.Asset;
-using Alvovio.CSM.Utilities;
 using RAMServices.Client;
-using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
 
 
 namespace Alvovio.AM.Business.AMAssetSystem

@@ -2,18 +2,6 @@ namespace Alvovio.AM.Business.AMAssetSystem
 {
     using System;
     using System.Collections.Generic;
-    using Alvovio.CSM.AssetSystem.AssetBizLayerInterfaces;
-    using RAMServices.Definitions.Resource.Asset;
-
-    /// <summary>
-    /// Why a resolution failed for a user; None means no error.
-    /// </summary>
-    public enum ErrorResolveState
-    { 
-        None,
-        AssetNotFound,
-        UserNotFound
-    }
 
     /// <summary>
     /// Asset that could not be resolved, identified by id, name and type.

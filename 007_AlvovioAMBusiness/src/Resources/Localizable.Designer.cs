@@ -48,7 +48,7 @@ namespace Alvovio.AM.Business.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This assessment includes questions that require additional configuration on {0} before a result can be generated..
+        ///   Looks up a localized string similar to Schema validation error at line {0}, position {1}: {2}.
         /// </summary>
         internal static string ValidationError {
             get {
@@ -57,7 +57,7 @@ namespace Alvovio.AM.Business.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Additional configuration was not detected on {0} for deployment..
+        ///   Looks up a localized string similar to Schema validation warning at line {0}, position {1}: {2}.
         /// </summary>
         internal static string ValidationWarning {
             get {

@@ -158,7 +158,7 @@ namespace Alvovio.AM.Business.Utils.Unicode
 
             //  3-byte sequence:
             //      First byte:  E1 - EF
-            //      Second byte: 80 - BF
+            //      Second byte: 80 - BF (80 - 9F after ED, because ED A0 - BF encodes a surrogate)
             //      Third byte:  80 - BF
             if (headerByte >= 0xE1 && headerByte <= 0xEF)
             {
@@ -168,7 +168,7 @@ namespace Alvovio.AM.Business.Utils.Unicode
                     return false;
                 }
                 
-                if ((buffer[position + 1] < 0x80 || buffer[position + 1] > 0xBF) ||
+                if ((buffer[position + 1] < 0x80 || buffer[position + 1] > (headerByte == 0xED ? 0x9F : 0xBF)) ||
                     (buffer[position + 2] < 0x80 || buffer[position + 2] > 0xBF))
                 {
                     bytes = 0;

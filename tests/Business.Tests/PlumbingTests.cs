@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using Alvovio.AM.Business;
+using Alvovio.AM.Business.DTO;
+using Alvovio.AM.Business.Utils;
+using Csla.Data;
+using Xunit;
+
+namespace RAM.Tests
+{
+    /// <summary>SQLHelper's configuration and the XML helpers that build procedure arguments.</summary>
+    [Collection("database")]
+    public class PlumbingTests
+    {
+        const string Configured = "Data Source=127.0.0.1,1;Initial Catalog=RAM;User ID=ram;Password=none;Connect Timeout=5";
+
+        [Fact]
+        public void ConnectionStringAndQueryTimeoutComeFromConfiguration()
+        {
+            Assert.Equal(Configured, SQLHelper.GetConnectionString());
+            using (SqlCommand cmd = SQLHelper.GetCommand("RAM.GetLanguages", new SqlConnection()))
+            {
+                Assert.Equal(120, cmd.CommandTimeout);
+                Assert.Equal("RAM.GetLanguages", cmd.CommandText);
+            }
+
+            Assert.Throws<Exception>(() => SQLHelper.SetConnectionString(" "));
+            SQLHelper.SetConnectionString("Data Source=elsewhere");
+            Assert.Equal("Data Source=elsewhere", SQLHelper.GetConnectionString());
+            SQLHelper.SetConnectionString(Configured);
+        }
+
+        [Fact]
+        public void IdListsBecomeXml()
+        {
+            Guid id = Guid.NewGuid();
+            Assert.Equal("<IDs><ID>a</ID><ID>b</ID></IDs>", Helper.GenerateXMLOfIDList(new List<string> { "a", "b" }));
+            Assert.Equal("<IDs><ID>" + id + "</ID></IDs>", Helper.GenerateXMLOfIDList(new List<Guid> { id }));
+            Assert.Equal("", Helper.GenerateXMLOfIDList(new List<string>()));
+            Assert.Matches(Helper.IsGuid, "{" + id + "}");
+            Assert.DoesNotMatch(Helper.IsGuid, "not-a-guid");
+        }
+
+        [Fact]
+        public void ObjectsGoToAndFromXmlAndXPathReadsTheFirstMatch()
+        {
+            Assert.Contains("<Type>RunOnce</Type>", Helper.SerializeToXML(new ScheduleInfo { Type = ScheduleType.RunOnce }));
+            Assert.Equal(ScheduleType.RunOnce, Helper.DeserializeFromXML<ScheduleInfo>("<ScheduleInfo><Type>RunOnce</Type></ScheduleInfo>").Type);
+
+            Assert.Equal("1", Helper.GetValueOfNodeFromXMLForXPATH("<a><b>1</b><b>2</b></a>", "/a/b"));
+            Assert.Equal("", Helper.GetValueOfNodeFromXMLForXPATH("<a/>", "/a/b"));
+        }
+    }
+
+    /// <summary>How 007's business objects go through the data portal, without a database.</summary>
+    [Collection("database")]
+    public class DataPortalTests
+    {
+        [Fact]
+        public void ANewListAndChildAreCreatedLocally()
+        {
+            UserDetailList list = UserDetailList.NewUserDetailList();
+            Assert.Empty(list);
+
+            UserDetail detail = list.AddNew();
+            Assert.True(detail.IsNew);
+            Assert.Null(detail.Detail);
+            detail.Detail = "phone";
+            Assert.Equal("phone", detail.Detail);
+            Assert.Same(detail, Assert.Single(list));
+
+            list.Remove(detail);
+            Assert.Empty(list);
+        }
+
+        [Fact]
+        public void AChildFetchedFromAReaderIsOld()
+        {
+            var table = new DataTable();
+            table.Columns.Add("LanguageName");
+            table.Columns.Add("LanguageCode");
+            table.Rows.Add("English", DBNull.Value);
+            var reader = new SafeDataReader(table.CreateDataReader());
+            reader.Read();
+
+            Languages language = Languages.GetLanguages(reader);
+
+            Assert.False(language.IsNew);
+            Assert.Equal("English", language.LanguageName);
+            Assert.Null(language.LanguageCode);
+        }
+
+        [Fact]
+        public void SavingAListRunsItsUpdateAgainstTheDatabase()
+        {
+            UserDetailList list = UserDetailList.NewUserDetailList();
+            list.AddNew().Detail = "phone";
+
+            Assert.Throws<SqlException>(() => list.Save());
+            Assert.Throws<NotSupportedException>(() => Languages.GetLanguages(Reader()).Save());
+        }
+
+        static SafeDataReader Reader()
+        {
+            var table = new DataTable();
+            table.Columns.Add("LanguageName");
+            table.Columns.Add("LanguageCode");
+            table.Rows.Add("English", "en");
+            var reader = new SafeDataReader(table.CreateDataReader());
+            reader.Read();
+            return reader;
+        }
+    }
+}
