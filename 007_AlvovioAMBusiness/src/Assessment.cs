@@ -422,7 +422,7 @@ namespace Alvovio.AM.Business
             {
                 RAMClient client = new RAMClient();
                 ReturnType returnType =
-                    client.StorageService.SendEmails(this.AssessmentId, EmailTemplateType.Invite,
+                    client.StorageService.SendEmails(this.AssessmentId, EmailTemplateType.Notification,
                                                      GetEmailPriority(
                                                          invitationInfo.EmailNotificationPriority));
                 // When the service reports failure, it is logged and the method returns without

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Csla;
+using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
 
@@ -131,7 +132,7 @@ namespace Alvovio.AM.Business
                     }
                     catch (System.IndexOutOfRangeException)
                     {
-                        Alvovio.Logging.Logger.Instance.Verbose("Unable to get 'Total Rows Count' for list of invitations for an assetments, setting it to 0");
+                        Logger.Instance.Verbose("Unable to get 'Total Rows Count' for list of invitations for an assetments, setting it to 0");
                         TotalRows = 0;
                     }
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Csla;
+using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
 

@@ -1,5 +1,6 @@
 using System;
 using Csla;
+using Csla.Data;
 using System.Data.SqlClient;
 using System.Data;
 

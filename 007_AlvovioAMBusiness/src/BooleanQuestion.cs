@@ -24,7 +24,7 @@ namespace Alvovio.AM.Business
 
         public BooleanQuestion()
         {
-            TypeId = Convert.ToByte(QuestionStyle.BOOLEAN);
+            TypeId = Convert.ToByte(QuestionType.Boolean);
             SetModelYesNO();
         }
         /// <summary>

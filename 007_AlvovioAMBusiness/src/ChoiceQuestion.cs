@@ -123,14 +123,14 @@ namespace Alvovio.AM.Business
                 mapItem.ChoiceGroupId = this._choiceGroup.Id;
             }
 
-            Logger.Instance.Write(LogMessageLevels.Info, "Condition not exist for {0}. Adding conidtion", (byte)ConditionType.Choice);
+            Logger.Instance.Write(LogMessageLevels.Info, "Condition not exist for {0}. Adding conidtion", (byte)Conditions.when_choice);
             // This must run before _conditionList and _testActionConditionMapList are used,
             // because it prepares both.
             this.GetTestActionMapList();
             // Every added choice gets its own condition. It starts as FAIL and is its own parent.
             var choiceCondition = this._conditionList.AddNew();
             choiceCondition.ResultId = (byte)ConditionResult.FAIL;
-            choiceCondition.ConditionTypeId = (int)ConditionType.Choice;
+            choiceCondition.ConditionTypeId = (int)Conditions.when_choice;
             choiceCondition.ChoiceId = newChoice.Id;
             choiceCondition.ParentConditionId = choiceCondition.Id;
 

@@ -220,16 +220,16 @@ namespace Alvovio.AM.Business
                     // each repeated value element after the first.
                     switch (_condition.ConditionTypeId)
                     {
-                        case (byte)(ConditionType.WHEN_EQUALS):
+                        case (byte)(Conditions.when_equals):
                             ImportConditionEquals(importData, conditionElt, _condition);
                             break;
-                        case (byte)(ConditionType.WHEN_RANGE):
+                        case (byte)(Conditions.when_range):
                             ImportConditionRange(importData, conditionElt, _condition);
                             break;
-                        case (byte)(ConditionType.WHEN_PATTERN):
+                        case (byte)(Conditions.when_pattern):
                             this.ImportConditionPattern(importData, conditionElt, _condition);
                             break;
-                        case (byte)(ConditionType.WHEN_CHOICE):
+                        case (byte)(Conditions.when_choice):
                             this.ImportConditionChoiceRef(importData, conditionElt, _condition);
                             break;
                     }
@@ -260,47 +260,47 @@ namespace Alvovio.AM.Business
         /// </summary>
         private byte GetConditionTypeId(string Conditionname)
         {
-            byte conditionTypeId = 0; //when_true default
+            byte conditionTypeId = 0; //no condition type
             if (string.Compare(Conditionname, "when_true", StringComparison.CurrentCulture) == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_TRUE;
+                conditionTypeId = (byte)Conditions.when_true;
             }
             else if (string.Compare(Conditionname, "when_false") == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_FALSE;
+                conditionTypeId = (byte)Conditions.when_false;
             }
             else if (string.Compare(Conditionname, "when_unknown") == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_UNKNOWN;
+                conditionTypeId = (byte)Conditions.when_unknown;
             }
             else if (string.Compare(Conditionname, "when_not_tested")== 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_NOT_TESTED;
+                conditionTypeId = (byte)Conditions.when_not_tested;
             }
             else if (string.Compare(Conditionname, "when_not_applicable")== 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_NOT_APPLICABLE;
+                conditionTypeId = (byte)Conditions.when_not_applicable;
             }
             else if (string.Compare(Conditionname, "when_error") == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_ERROR;
+                conditionTypeId = (byte)Conditions.when_error;
             }
 
             else if (string.Compare(Conditionname, "when_equals")== 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_EQUALS;
+                conditionTypeId = (byte)Conditions.when_equals;
             }
             else if (string.Compare(Conditionname, "when_range") == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_RANGE;
+                conditionTypeId = (byte)Conditions.when_range;
             }
             else if (string.Compare(Conditionname, "when_pattern")== 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_PATTERN;
+                conditionTypeId = (byte)Conditions.when_pattern;
             }
             else if (string.Compare(Conditionname, "when_choice") == 0)
             {
-                conditionTypeId = (byte)ConditionType.WHEN_CHOICE;
+                conditionTypeId = (byte)Conditions.when_choice;
             }
             return conditionTypeId;
         }
@@ -311,44 +311,44 @@ namespace Alvovio.AM.Business
         public string GetConditionTypeName(byte typeId)
         {
             string strTypeName = "";
-            if ((byte)ConditionType.WHEN_TRUE == typeId)
+            if ((byte)Conditions.when_true == typeId)
             {
                 strTypeName = "when_true";
             }
-            else if ((byte)ConditionType.WHEN_FALSE == typeId)
+            else if ((byte)Conditions.when_false == typeId)
             {
                 strTypeName = "when_false";
             }
-            else if ((byte)ConditionType.WHEN_UNKNOWN == typeId)
+            else if ((byte)Conditions.when_unknown == typeId)
             {
                 strTypeName = "when_unknown";
             }
-            else if ((byte)ConditionType.WHEN_NOT_TESTED==typeId)
+            else if ((byte)Conditions.when_not_tested==typeId)
             {
                 strTypeName = "when_not_tested";
             }
-            else if ((byte)ConditionType.WHEN_NOT_APPLICABLE==typeId)
+            else if ((byte)Conditions.when_not_applicable==typeId)
             {
                 strTypeName = "when_not_applicable";
             }
-            else if ((byte)ConditionType.WHEN_ERROR == typeId)
+            else if ((byte)Conditions.when_error == typeId)
             {
                 strTypeName = "when_error";
             }
 
-            else if ((byte)ConditionType.WHEN_EQUALS== typeId)
+            else if ((byte)Conditions.when_equals== typeId)
             {
                 strTypeName = "when_equals";
             }
-            else if ((byte)ConditionType.WHEN_RANGE== typeId)
+            else if ((byte)Conditions.when_range== typeId)
             {
                 strTypeName = "when_range";
             }
-            else if ((byte)ConditionType.WHEN_PATTERN == typeId)
+            else if ((byte)Conditions.when_pattern == typeId)
             {
                 strTypeName = "when_pattern";
             }
-            else if ((byte)ConditionType.WHEN_CHOICE == typeId)
+            else if ((byte)Conditions.when_choice == typeId)
             {
                 strTypeName = "when_choice";
             }

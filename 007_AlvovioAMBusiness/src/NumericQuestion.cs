@@ -27,13 +27,13 @@ namespace Alvovio.AM.Business
         /// </summary>
         protected override void AddDefaultConditions()
         {
-            Logger.Instance.Write(Alvovio.Logging.LogMessageLevels.Verbose, "Condition not exist for {0}. Adding conidtion", Convert.ToByte(ConditionType.Equals));
+            Logger.Instance.Write(Alvovio.Logging.LogMessageLevels.Verbose, "Condition not exist for {0}. Adding conidtion", Convert.ToByte(Conditions.when_equals));
             // Called first so that the map list used below is loaded before a new item is added to
             // it.
             this.GetTestActionMapList();
             var newCondition = _conditionList.AddNew();
-            newCondition.ResultId = Convert.ToByte(Result.Pass);
-            newCondition.ConditionTypeId = Convert.ToInt32(ConditionType.Equals);
+            newCondition.ResultId = (byte)ConditionResult.PASS;
+            newCondition.ConditionTypeId = Convert.ToByte(Conditions.when_equals);
             newCondition.EqualsValue = 0;
             // Uses the new condition's own Id, which marks it as a root condition.
             newCondition.ParentConditionId = newCondition.Id;

@@ -2342,8 +2342,8 @@ namespace Alvovio.AM.Business
                         , choice.ChoiceText, this.Id);
 
                     Condition condition = conditionList.AddNew();
-                    condition.ResultId = (byte)OcilResultTypes.NotVul;
-                    condition.ConditionTypeId = (byte)OcilConditionTypes.Choice;
+                    condition.ResultId = (byte)ConditionResult.PASS;
+                    condition.ConditionTypeId = (byte)Conditions.when_choice;
                     condition.ChoiceId = choice.Id;
                     // The new choice condition is its own parent. This makes it a one-entry group
                     // when the export groups conditions by parent.
@@ -2662,11 +2662,11 @@ namespace Alvovio.AM.Business
                 }
 
                 writer.WriteStartElement("actions");
-                if ((questionnaire.ActionsOperationId.HasValue == true) && (questionnaire.ActionsOperationId == (byte)OcilTestActionOprTypes.OperatorAnd))
+                if ((questionnaire.ActionsOperationId.HasValue == true) && (questionnaire.ActionsOperationId == (byte)Operations.AND))
                 {
                     writer.WriteAttributeString("operation", "AND");
                 }
-                else if ((questionnaire.ActionsOperationId.HasValue == true) && (questionnaire.ActionsOperationId == (byte)OcilTestActionOprTypes.OperatorOr))
+                else if ((questionnaire.ActionsOperationId.HasValue == true) && (questionnaire.ActionsOperationId == (byte)Operations.OR))
                 {
                     writer.WriteAttributeString("operation", "OR");
                 }
@@ -2735,13 +2735,13 @@ namespace Alvovio.AM.Business
 
 
                     ConditionList newConditionList = conditions.Clone();
-                    int conditiontypecode = (int)OcilConditionTypes.IncludeIf;
+                    int conditiontypecode = (int)Conditions.when_true;
 
                     bool bFnd = false;
                     // Orders the cloned conditions by type code. Each pass moves the first
                     // condition whose type equals the current code into newConditions. When a pass
                     // finds none, the code advances by one. When it reaches 11 it is set back to
-                    // IncuThen. Lower codes therefore come out first, and within one code the
+                    // the first code. Lower codes therefore come out first, and within one code the
                     // stored order is kept.
                     while (newConditionList.Count > 0)
                     {
@@ -2762,7 +2762,7 @@ namespace Alvovio.AM.Business
 
                         if (conditiontypecode == 11)
                         {
-                            conditiontypecode = (int)OcilConditionTypes.IncuThen;
+                            conditiontypecode = (int)Conditions.when_true;
                         }
                     }
 
@@ -2803,7 +2803,7 @@ namespace Alvovio.AM.Business
                             {
                                 bFirst = false;
                                 writer.WriteStartElement(conditions.GetConditionTypeName(condition.ConditionTypeId));
-                                if ((String.IsNullOrEmpty(condition.VariableId) == false) && ((byte)OcilConditionTypes.Equals == condition.ConditionTypeId))
+                                if ((String.IsNullOrEmpty(condition.VariableId) == false) && ((byte)Conditions.when_equals == condition.ConditionTypeId))
                                     writer.WriteAttributeString("var_ref", condition.VariableId);
 
                                 writer.WriteStartElement("result");
@@ -2830,12 +2830,12 @@ namespace Alvovio.AM.Business
                             //Check for the possible condition type like Equals, Range, Pattern and Choice
                             switch (condition.ConditionTypeId)
                             {
-                                case (byte)OcilConditionTypes.Equals:
+                                case (byte)Conditions.when_equals:
                                     writer.WriteStartElement("value");
                                     writer.WriteString(condition.EqualsValue.ToString());
                                     writer.WriteEndElement();
                                     break;
-                                case (byte)OcilConditionTypes.Range:
+                                case (byte)Conditions.when_range:
                                     if (!(String.IsNullOrEmpty(condition.MinRangeValue.ToString()) && String.IsNullOrEmpty(condition.MaxRangeValue.ToString())))
                                     {
                                         writer.WriteStartElement("range");
@@ -2870,14 +2870,14 @@ namespace Alvovio.AM.Business
                                         writer.WriteEndElement();
                                     }
                                     break;
-                                case (byte)OcilConditionTypes.Pattern:
+                                case (byte)Conditions.when_pattern:
                                     writer.WriteStartElement("pattern");
                                     if (String.IsNullOrEmpty(condition.VariableId) == false)
                                         writer.WriteAttributeString("var_ref", condition.VariableId);
                                     writer.WriteString(condition.PatternValue);
                                     writer.WriteEndElement();
                                     break;
-                                case (byte)OcilConditionTypes.Choice:
+                                case (byte)Conditions.when_choice:
                                     writer.WriteStartElement("choice_ref");
                                     writer.WriteString(condition.ChoiceId);
                                     writer.WriteEndElement();
@@ -2954,7 +2954,7 @@ namespace Alvovio.AM.Business
                     {
                         writer.WriteAttributeString("default_answer", bQuestion.BooleanDefaultAnswer.ToString().ToLower());
                     }
-                    if ((bQuestion.BooleanModelId.HasValue == true) && (bQuestion.BooleanModelId == (byte)BooleanModelTypes.YesNo))
+                    if ((bQuestion.BooleanModelId.HasValue == true) && (bQuestion.BooleanModelId == (byte)Model.MODEL_YES_NO))
                     {
                         writer.WriteAttributeString("model", "MODEL_YES_NO");
                     }

@@ -74,7 +74,7 @@ namespace Alvovio.AM.Business
 
                 // RunOnce is the only schedule type handled. Any other type throws after the
                 // assessment and template are already saved.
-                if (ScheduelInfo.Type == SchedulerType.RunOnce)
+                if (ScheduelInfo.Type == DTO.ScheduleType.RunOnce)
                 {
                     CreateAssessmentScheduleRunOnce(invitationId, ScheduelInfo.ScheduleTime);
                 }
@@ -85,7 +85,7 @@ namespace Alvovio.AM.Business
 
 
                 Logger.Instance.Write(LogMessageLevels.Verbose, " Updating assessment status as Schudule for Assessment id '{0}'", AssessmentId);
-                UpdateAssessmentStatus(AssessmentId, VRDataDefinitions.DataDefinitions.AssessmentStatus.Scheduled);
+                UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.Scheduled);
             }
             catch (Exception ex)
             {
@@ -116,7 +116,7 @@ namespace Alvovio.AM.Business
                     UpdateScheduledAssessmentInfo(invitationInfoStr, scheduleInfo);
                     Save();
                     Logger.Instance.Write(LogMessageLevels.Verbose, " Updating assessment status as Schudule for Assessment id '{0}'", AssessmentId);
-                    UpdateAssessmentStatus(AssessmentId, VRDataDefinitions.DataDefinitions.AssessmentStatus.Scheduled);
+                    UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.Scheduled);
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace Alvovio.AM.Business
 
                         Logger.Instance.Error(errMsg);
                         Logger.Instance.Write(LogMessageLevels.Verbose, "Updating Assessment '{0}' with ERROR status", AssessmentId);                        
-                        UpdateAssessmentStatus(AssessmentId, VRDataDefinitions.DataDefinitions.AssessmentStatus.Error);
+                        UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.ScheduledSentError);
                         throw new Exception(errMsg);
                     }
                 }
@@ -292,7 +292,7 @@ namespace Alvovio.AM.Business
                 Logger.Instance.Verbose("Sending notifications");
                 this.SendInvitationMailNotifications(invitationInfo);
                 Logger.Instance.Verbose("Succesfully created assessment");
-                this.UpdateAssessmentStatus(this.AssessmentId, VRDataDefinitions.DataDefinitions.AssessmentStatus.InviactionSent);
+                this.UpdateAssessmentStatus(this.AssessmentId, (int)DBAssessmentStatus.Sent);
 
                 // This exception is thrown only after the invitations, maps, tree and
                 // notifications are all saved and sent. A caller catching it must treat it as a
@@ -345,7 +345,7 @@ namespace Alvovio.AM.Business
                 QuestionnaireScheduleId = questionnaireScheduleId.Value,
                 Data = Helper.SerializeToXML(errorResolvedList)
             });
-            this.UpdateAssessmentStatus(this.AssessmentId, VRDataDefinitions.DataDefinitions.AssessmentStatus.Error);
+            this.UpdateAssessmentStatus(this.AssessmentId, (int)DBAssessmentStatus.ScheduledSentError);
         }
 
         /// <summary>

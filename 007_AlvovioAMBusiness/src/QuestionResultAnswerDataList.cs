@@ -352,7 +352,7 @@ namespace Alvovio.AM.Business
                                 // same test action and question, so the entries already in the
                                 // list for that pair are looked up first and given the extra
                                 // correct-value data instead of a new entry being created.
-                                if ((type == (byte)Alvovio.AM.Business.QuestionType.MultipleChoices) || (type == (byte)Alvovio.AM.Business.QuestionType.Numeric))
+                                if ((type == (byte)Alvovio.AM.Business.QuestionType.Choice) || (type == (byte)Alvovio.AM.Business.QuestionType.Numeric))
                                 {
                                     IEnumerable<QuestionResultAnswerDataCSLA> QACollection = this.Where(o => o.QuestionResultAnswerData.TestActionId == dr.GetString("TestActionId") && o.QuestionResultAnswerData.QuestionId == dr.GetString("QuestionId"));
                                     if (QACollection.Count() > 0)
@@ -363,7 +363,7 @@ namespace Alvovio.AM.Business
                                         isCorrectValueInfoAlreadySet = true;
                                         foreach (QuestionResultAnswerDataCSLA o in QACollection)
                                         {
-                                            if (type == (byte)Alvovio.AM.Business.QuestionType.MultipleChoices)
+                                            if (type == (byte)Alvovio.AM.Business.QuestionType.Choice)
                                             {
                                                 if (o.QuestionResultAnswerData.SetCorrectBooleanValues(dr) == false)
                                                 {
@@ -379,7 +379,7 @@ namespace Alvovio.AM.Business
                                                     break;
                                                 }
                                             }
-                                            else if (type == (byte)Alvovio.AM.Business.QuestionType.OpenText)
+                                            else if (type == (byte)Alvovio.AM.Business.QuestionType.String)
                                             {
                                                 if (o.QuestionResultAnswerData.SetCorrectStringValues(dr) == false)
                                                 {

@@ -8,7 +8,6 @@ namespace Alvovio.AM.Business
   using Csla;
   using Csla.Data;
 
-  [Serializable()]
   public partial class StepList : BusinessListBase<StepList, Step>
   {
      #region Factory Methods

@@ -21,7 +21,7 @@ namespace Alvovio.AM.Business
         #region Constructor
         public StringQuestion()
         {
-            TypeId = (byte)QuestionLibrary.QuestionTypes.String;
+            TypeId = (byte)QuestionType.String;
         }
         #endregion
 
@@ -31,13 +31,13 @@ namespace Alvovio.AM.Business
         /// </summary>
         protected override void AddDefaultConditions()
         {
-            Logger.Instance.Write(LogMessageLevels.Debug, "Condition not exist for {0}. Adding conidtion", new object[] { (byte)ConditionLibrary.ConditionTypes.StringRegex });
+            Logger.Instance.Write(LogMessageLevels.Debug, "Condition not exist for {0}. Adding conidtion", new object[] { (byte)Conditions.when_pattern });
             GetTestActionMapList();
 
             // Add a default condition   
             Condition conditionChild = _conditionList.AddNew();
-            conditionChild.ResultId = (byte)ResultLibrary.ResultOptions.Correct;
-            conditionChild.ConditionTypeId = (byte)ConditionLibrary.ConditionTypes.StringRegex;
+            conditionChild.ResultId = (byte)ConditionResult.PASS;
+            conditionChild.ConditionTypeId = (byte)Conditions.when_pattern;
             // This is the default pattern. Addpattern keeps whatever PatternValue the condition
             // had when it is given a null or empty pattern.
             conditionChild.PatternValue = "*";      // set a valid value
@@ -86,8 +86,8 @@ namespace Alvovio.AM.Business
                 return null;
 
             Condition conditionChild = _conditionList.AddNew();
-            conditionChild.ResultId = (byte)ResultLibrary.ResultOptions.Correct;
-            conditionChild.ConditionTypeId = (byte)ConditionLibrary.ConditionTypes.StringRegex;
+            conditionChild.ResultId = (byte)ConditionResult.PASS;
+            conditionChild.ConditionTypeId = (byte)Conditions.when_pattern;
             conditionChild.ParentConditionId = conditionChild.Id;
             if (!String.IsNullOrEmpty(patternVal))
                 conditionChild.PatternValue = patternVal;

@@ -6,6 +6,7 @@ using System.DirectoryServices;
 using System.Linq;
 using System.Runtime.Serialization;
 using Csla;
+using Csla.Data;
 using RAM.AssetSystemLib;
 using RAMServices.Definitions;
 using Alvovio.AM.Business.ADModel;
@@ -82,7 +83,7 @@ namespace Alvovio.AM.Business
 
                 Logger.Instance.Write(LogMessageLevels.Information,
                                       " Updating assessment status as Schudule for Assessment id '{0}'", AssessmentId);
-                UpdateAssessmentStatus(AssessmentId, AssessmentStatus.StatusScheduled);
+                UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.Scheduled);
             }
             catch (Exception exception)
             {
@@ -187,7 +188,7 @@ namespace Alvovio.AM.Business
                         string message = string.Format("There are no users to send invitation for schedule assessment '{0}'", AssessmentId);
                         Logger.Instance.Error(message);
                         Logger.Instance.Write(LogMessageLevels.Information, "Updating Assessment '{0}' with ERROR status", AssessmentId);
-                        UpdateAssessmentStatus(AssessmentId, AssessmentStatus.StatusError);
+                        UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.ScheduledSentError);
                         throw new Exception(message);
                     }
                 }
@@ -207,7 +208,7 @@ namespace Alvovio.AM.Business
                 invitationQuestionnaireMapList.Save();
                 SendInvitationMailNotifications(invitationInfo);
                 Logger.Instance.Write(LogMessageLevels.Information, "Updating Assessment '{0}' with SENT status", AssessmentId);
-                UpdateAssessmentStatus(AssessmentId, AssessmentStatus.StatusSent);
+                UpdateAssessmentStatus(AssessmentId, (int)DBAssessmentStatus.Sent);
             }
             catch (Exception exception)
             {

@@ -82,7 +82,7 @@ namespace Alvovio.AM.Business
                     // if the criteria is not modified due to invalid questionnarie type set the default one
                     criteria.SortColumn = string.Empty;
                     criteria.PageSize = -1;
-                    criteria.Status = QuestionnaireStatus.UnKnown;
+                    criteria.Status = QuestionnaireStatus.None;
                     criteria.PageNumber = 1;
                 }
                 FetchQuestionnaireListForUser(criteria.UserID, columnList, criteria.SortColumn, criteria.PageSize, criteria.Status, criteria.PageNumber);
@@ -192,9 +192,9 @@ namespace Alvovio.AM.Business
         }
 
         /// <summary>
-        /// The defaults mean no limit (count -1), any status (UnKnown) and page 1.
+        /// The defaults mean no limit (count -1), any status (None) and page 1.
         /// </summary>
-        protected void FetchQuestionnaireListForUser(string userID, string columnList = "*", string sortColumn = "", int count = -1, QuestionnaireStatus status = QuestionnaireStatus.UnKnown, int pageNumber = 1)
+        protected void FetchQuestionnaireListForUser(string userID, string columnList = "*", string sortColumn = "", int count = -1, QuestionnaireStatus status = QuestionnaireStatus.None, int pageNumber = 1)
         {
             string storedProcdureName = "RAM.FetchOcilInivitationsForUser";
             // Only the "Less" types switch to the short procedure; every other type, including the
@@ -293,7 +293,7 @@ namespace Alvovio.AM.Business
         /// </summary>
         string _sortColumn = QuestionnarireListCriteria.DEFUALTSORTEXPRESSION;
         int _pageSize = -1;
-        QuestionnaireStatus _status = QuestionnaireStatus.UnKnown;
+        QuestionnaireStatus _status = QuestionnaireStatus.None;
         int _pageNo = 1;
         private QuestionnaireListType _questionnaireListFor = QuestionnaireListType.All;
     }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Csla;
 using Csla.Data;
-using Alvovio.AM.Business.Utils.Helper;
+using static Alvovio.AM.Business.Utils.Helper;
 
 namespace Alvovio.AM.Business
 {

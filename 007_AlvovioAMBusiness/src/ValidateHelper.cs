@@ -4,6 +4,7 @@ using System.Web;
 using Alvovio.AM.Util;
 
 using RAMServices.Definitions;
+using RAM.IntegrationServices.Interfaces.Exceptions;
 
 namespace Alvovio.AM.Business
 {

@@ -254,7 +254,7 @@ namespace Alvovio.AM.Business
         protected void ValidateWorkflow()
         {
             // The User assessment cannot be declined.
-            if (WorkflowActionId == (byte)WorkflowAction.Decline && WorkflowObjectTypeId == (byte)WorkflowObjectType.Assessment)
+            if (WorkflowActionId == (byte)WorkflowAction.DeclineAssessment && WorkflowObjectTypeId == (byte)WorkflowObjectType.Assessment)
             {
                 Logger.Instance.Verbose("Validating workflow for decline assessment");
                 // ObjectId must hold a GUID string when the action is a decline on an assessment;

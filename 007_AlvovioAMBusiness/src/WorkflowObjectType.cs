@@ -10,6 +10,11 @@ namespace Alvovio.AM.Business
         /// <summary>
         /// Value Two
         /// </summary>
-        Document = 2
+        Document = 2,
+        /// <summary>
+        /// Value Three. The workflow table's code for an assessment is the database's; the code
+        /// does not show it, and the next value after Document is taken.
+        /// </summary>
+        Assessment = 3
     }
 }

@@ -914,7 +914,7 @@ namespace RAMInstallCommon
 			{
 				// The UPN is escaped before it goes into the filter, so characters such as '*' or
 				// ')' are matched literally and do not change the query.
-				searcher.Filter = string.Format("(&(objectClass=user)(userPrincipalName={0}))", EscapeLdapFilterValue(UserPrincipalName));
+				searcher.Filter = string.Format("(&(objectClass=user)(userPrincipalName={0}))", Alvovio.AM.Util.LdapFilterHelper.EscapeLdapFilterValue(UserPrincipalName));
 				searcher.SearchRoot = new DirectoryEntry(GetLDAPPath(DomainInFQDN));
                 searcher.PropertiesToLoad.Add("sAMAccountName");
 
@@ -939,31 +939,6 @@ namespace RAMInstallCommon
 
 			return samAccountName;
 		}
-
-        /// <summary>
-        /// Escapes the characters that have a special meaning in an LDAP search filter
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string EscapeLdapFilterValue(string value)
-        {
-            StringBuilder escaped = new StringBuilder();
-            foreach (char ch in value)
-            {
-                // Each character is mapped on its own, so the backslash escape is never applied
-                // twice. The order of the cases does not matter.
-                switch (ch)
-                {
-                    case '\\': escaped.Append(@"\5c"); break;
-                    case '*': escaped.Append(@"\2a"); break;
-                    case '(': escaped.Append(@"\28"); break;
-                    case ')': escaped.Append(@"\29"); break;
-                    case '\0': escaped.Append(@"\00"); break;
-                    default: escaped.Append(ch); break;
-                }
-            }
-            return escaped.ToString();
-        }
 
         /// <summary>
         /// Gets the token of the currently logged on Windows user

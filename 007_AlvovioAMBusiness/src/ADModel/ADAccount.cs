@@ -348,7 +348,7 @@ namespace Alvovio.AM.Business.ADModel
         /// <summary>
         /// Returns null for a blank name, and an empty user object when nothing resolves.
         /// </summary>
-        public static Alvovio.AM.Business.AMAssetSystem.UserInfo GetAssetOwnerDetails(string ownerName)
+        public static Alvovio.AM.Business.UserInfo GetAssetOwnerDetails(string ownerName)
         {
             Logger.Instance.Verbose("Fetching Asset Owner Detail for {0}", ownerName);
             if (String.IsNullOrWhiteSpace(ownerName))
@@ -359,7 +359,7 @@ namespace Alvovio.AM.Business.ADModel
 
             IEnumerable<UserResolutionInfo> userResInfos = GetUserInfoInternal(userNames, ADHelper.NameSearchCriteria.SearchByDisplayNameAndThenName);
 
-            Alvovio.AM.Business.AMAssetSystem.UserInfo solrUserInfo = new Alvovio.AM.Business.AMAssetSystem.UserInfo();
+            Alvovio.AM.Business.UserInfo solrUserInfo = new Alvovio.AM.Business.UserInfo();
 
             // At most one entry is expected; if several came back, the last would win.
             foreach (UserResolutionInfo userRessInfo in userResInfos)

@@ -30,17 +30,17 @@ namespace Alvovio.AM.Business.OcilResultEvaluator.Implementation
             string spname = String.Empty;
             switch (m_TestActionTypeId)
             {
-                case (byte)TestActionType.Boolean:
+                case (byte)OcilTypes.Boolean:
                     spname = "RAM.EvaluateBooleanTestAction";
                     break;
-                case (byte)TestActionType.Choice:
+                case (byte)OcilTypes.Choice:
                     spname = "RAM.EvaluateChoiceTestAction";
                     break;
-                case (byte)TestActionType.Numeric:
+                case (byte)OcilTypes.Numeric:
                     // The procedure name must match the database object exactly as it is written.
                     spname = "RAM.EvaluatNumericTestAction";
                     break;
-                case (byte)TestActionType.String:
+                case (byte)OcilTypes.String:
                     spname = "RAM.EvaluateStringTestAction";
                     break;
                 default:
