@@ -2121,11 +2121,13 @@ namespace Alvovio.AM.Business
                                 string strValue1 = attr.Value.ToString().Trim();
                                 if (strValue1.Equals(strValue))
                                 {
-                                    // The path grows as the walk goes deeper and is never
-                                    // shortened on return. Each top-level questionnaire starts
-                                    // with a fresh list.
+                                    // The path grows as the walk goes deeper and is shortened
+                                    // on return, so a questionnaire reached twice along
+                                    // different branches is not taken for a cycle. Each
+                                    // top-level questionnaire starts with a fresh list.
                                     listQuestionnaireIds.Add(strValue);
                                     GetNestedQuestionaire(importData, qusetionnaireEle, listQuestionnaireIds);
+                                    listQuestionnaireIds.RemoveAt(listQuestionnaireIds.Count - 1);
                                     break;
                                 }
                             }
