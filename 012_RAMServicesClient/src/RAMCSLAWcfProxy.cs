@@ -70,12 +70,14 @@ namespace RAMServices.Client
                 foreach (OperationDescription op in cf.Endpoint.Contract.Operations)
                 {
                     DataContractSerializerOperationBehavior dataContractBehavior =
-                        op.Behaviors[typeof(DataContractSerializerOperationBehavior)]
-                        as DataContractSerializerOperationBehavior;
-                    if (dataContractBehavior != null)
+                        op.Behaviors.Find<DataContractSerializerOperationBehavior>();
+                    if (dataContractBehavior == null)
                     {
-                        dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
+                        // Mono's WCF adds no serializer behaviour by default: one is added so the quota is raised.
+                        dataContractBehavior = new DataContractSerializerOperationBehavior(op);
+                        op.Behaviors.Add(dataContractBehavior);
                     }
+                    dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
                 }
                 return cf;
             }

@@ -424,12 +424,14 @@ namespace RAMServices.Client
                     foreach (System.ServiceModel.Description.OperationDescription op in cf.Endpoint.Contract.Operations)
                     {
                         System.ServiceModel.Description.DataContractSerializerOperationBehavior dataContractBehavior =
-                            op.Behaviors[typeof(System.ServiceModel.Description.DataContractSerializerOperationBehavior)]
-                            as System.ServiceModel.Description.DataContractSerializerOperationBehavior;
-                        if (dataContractBehavior != null)
+                            op.Behaviors.Find<System.ServiceModel.Description.DataContractSerializerOperationBehavior>();
+                        if (dataContractBehavior == null)
                         {
-                            dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
+                            // Mono's WCF adds no serializer behaviour by default: one is added so the quota is raised.
+                            dataContractBehavior = new System.ServiceModel.Description.DataContractSerializerOperationBehavior(op);
+                            op.Behaviors.Add(dataContractBehavior);
                         }
+                        dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
                     }
                     _users = cf.CreateChannel();
                     // RequestToken reads UserService again. That nested read finds _users already

@@ -114,3 +114,17 @@ namespace RAM.Tests
         }
     }
 }
+
+namespace RAM.Tests
+{
+    public class DataPortalServerTests
+    {
+        [Fact]
+        public void WithoutHostnameAndPortTheDataPortalServerIsThisMachineOnPort1977()
+        {
+            var proxy = new RAMServices.Client.RAMCSLAWcfProxy();
+            Assert.Equal(System.Environment.MachineName, proxy.GetAppServerName());
+            Assert.Equal("1977", proxy.GetAppServerPort());
+        }
+    }
+}
