@@ -117,7 +117,7 @@ namespace Alvovio.AM.Business
             }
 			catch (Exception ex)
 			{
-				Alvovio.AM.Util.Logger.Instance.Error(ex);
+				Logger.Instance.Error(ex);
             }
          } 
          

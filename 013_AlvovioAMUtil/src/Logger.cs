@@ -5,7 +5,7 @@ namespace Alvovio.AM.Util
     /// <summary>
     /// Gives the util library one shared logger under a fixed category.
     /// </summary>
-    public class Logger
+    internal class Logger
     {
         private const string _category = "Alvovio.AM.Util";
 

@@ -7,7 +7,6 @@ using RAMServices;
 using RAMServices.Definitions;
 using RAM.IntegrationServices.Common;
 using System.ServiceModel;
-using Alvovio.AssetSystem.Business.Core;
 using Core.AssessmentObjects.CombinedObjects;
 using Core.FrameWork.Objects.Properties;
 using System.ServiceModel.Security;

@@ -1,11 +1,8 @@
 using RAM.IntegrationServices.Interfaces.Interfaces;
-using dbman;
 using Core;
 using RAM.IntegrationServices.Interfaces.DataContracts;
 using System.Security.Principal;
 using RAM.IntegrationServices.Buisness;
-using ErrorLogger.Analyzers;
-using RAM.IntegrationServices.Common.Exceptions;
 using System.Net.NetworkInformation;
 using System.DirectoryServices.AccountManagement;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RAMServices.Definitions;
-using LighthouseEntity;
 using RAM.IntegrationServices.Interfaces.DataContracts;
 using RAM.IntegrationServices.Buisness;
 using Core.FrameWork.Objects.Properties;
@@ -11,7 +10,7 @@ using System.Xml;
 
 namespace RAM.IntegrationServices.Common
 {
-    public class TypeConverter
+    public static class TypeConverter
     {
         /// <summary>
         /// Maps one questionnaire record to its contract form. The GUID is sent as a string ID.
@@ -44,7 +43,7 @@ namespace RAM.IntegrationServices.Common
         /// Builds one invitation per user. Every invitation copies the same request-level settings,
         /// and user-specific values are then added on top.
         /// </summary>
-        public static NewInvitationType[] GetInvitationsToSendFromCreationRequest(InvitationCreationRequest request, RAMUserBizObject userBizObject)
+        public static NewInvitationType[] GetInvitationsToSendFromCreationRequest(this InvitationCreationRequest request, RAMUserBizObject userBizObject)
         {
             // One output invitation is built per entry in request.UserData, in the same order, so
             // result[i] always belongs to UserData[i]. A null UserData throws here.
@@ -128,7 +127,7 @@ namespace RAM.IntegrationServices.Common
 		/// Copies only the three identifiers per invitation. The output keeps the index order of
 		/// invs.
 		/// </summary>
-		public static InvitationInfo[] GetInvitationsInfo(InvitationReturnInfo[] invs)
+		public static InvitationInfo[] GetInvitationsInfo(this InvitationReturnInfo[] invs)
 		{
 			InvitationInfo[] result = new InvitationInfo[invs.Length];
 			
@@ -152,7 +151,7 @@ namespace RAM.IntegrationServices.Common
         /// Besides copying the progress fields, this looks up the account name with a separate
         /// business object for each call.
         /// </summary>
-        public static InvitationProgress GetInvitationProgressFromXMLRType(XMLRType xmlr)
+        public static InvitationProgress GetInvitationProgressFromXMLRType(this XMLRType xmlr)
         {
             InvitationProgress invProg = new InvitationProgress()
                 {
@@ -192,7 +191,7 @@ namespace RAM.IntegrationServices.Common
         /// The account name comes from invDetails.UserName, so no per-item user lookup is made,
         /// unlike the XMLRType overload.
         /// </summary>
-        public static InvitationProgress GetAllInvitationProgressFromInvitationDetails(InvitationDetails invDetails)
+        public static InvitationProgress GetAllInvitationProgressFromInvitationDetails(this InvitationDetails invDetails)
         {
             InvitationProgress invProg = new InvitationProgress()
             {
@@ -215,7 +214,7 @@ namespace RAM.IntegrationServices.Common
         /// <summary>
         /// Converts each details entry in order. The result has the same length as the input.
         /// </summary>
-        public static InvitationProgress[] GetAllInvitationProgressFromInvitationDetails(InvitationDetails[] invDetails)
+        public static InvitationProgress[] GetAllInvitationProgressFromInvitationDetails(this InvitationDetails[] invDetails)
         {
             InvitationProgress[] result = new InvitationProgress[invDetails.Length];
             for (int i = 0; i < invDetails.Length; i++)

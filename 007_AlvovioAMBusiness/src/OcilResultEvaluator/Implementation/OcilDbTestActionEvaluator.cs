@@ -44,7 +44,7 @@ namespace Alvovio.AM.Business.OcilResultEvaluator.Implementation
                     spname = "RAM.EvaluateStringTestAction";
                     break;
                 default:
-                    Alvovio.AM.Util.Logger.Instance.Error("Test Action type not supported. Test Action Id={0}, ResultId={1}", m_TestActionId, m_resultGuid);
+                    Logger.Instance.Error("Test Action type not supported. Test Action Id={0}, ResultId={1}", m_TestActionId, m_resultGuid);
                     break;
             }
             if (!string.IsNullOrEmpty(spname))
