@@ -229,7 +229,7 @@ namespace RAM.IntegrationServices.Buisness
                         new InvalidEmail()
                         {
                             EmailAddress = Resource.EmailArgument,
-                            Message = Resource.EmptyAccountName
+                            Message = Resource.InvalidEMail
                         },
                         Resource.InvalidEMail
                         );
