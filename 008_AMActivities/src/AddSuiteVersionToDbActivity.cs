@@ -3,8 +3,6 @@ using System;
 using CSI.Core;
 using CSI.Core.Activities;
 using Alvovio.AM.Util;
-using Alvovio.AM.Util.BusinessServices;
-using Alvovio.AM.Util.BusinessValueObjects.Security;
 using System.Data.SqlClient;
 
 namespace AM.Activities

@@ -8,9 +8,7 @@ namespace AM.Activities
     using System.Windows.Forms;
     using Alvovio.CCS.Common.Security;
     using CSI.Core;
-    using CSI.Core.Diagnostics;
     using CreateDBEngine;
-    using AMUtils;
     using System.Security.Principal;
 
     public class DBInfoValidationActivity : ActivityInstance

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using CSI.Core.Configuration;
 using CSI.Core.Activities;
 using CSI.Core;
 using System.Xml.Serialization;

@@ -6,8 +6,9 @@
 //       <application path="/CCSAM_Web"><virtualDirectory path="/" physicalPath="/srv/am"/></application>
 //       <bindings><binding protocol="https" bindingInformation="*:443:am.example.test"/></bindings>
 //     </site></sites></system.applicationHost></configuration>
-// The file is named by the environment variable APPLICATIONHOST_CONFIG (default: applicationHost.config
-// beside the program). Only the members this repository calls are here.
+// and application pools, and the sections set for a site path in location elements. The file is
+// named by the environment variable APPLICATIONHOST_CONFIG (default: applicationHost.config beside
+// the program). Only the members this repository calls are here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,6 +50,22 @@ namespace Microsoft.Web.Administration
             get { return new SiteCollection(Section("sites")); }
         }
 
+        public ApplicationPoolCollection ApplicationPools
+        {
+            get { return new ApplicationPoolCollection(Section("applicationPools")); }
+        }
+
+        public Configuration GetApplicationHostConfiguration()
+        {
+            return new Configuration(_document.DocumentElement);
+        }
+
+        /// <summary>Writes the changes back to the file.</summary>
+        public void CommitChanges()
+        {
+            _document.Save(_path);
+        }
+
         public void Dispose()
         {
         }
@@ -76,6 +93,18 @@ namespace Microsoft.Web.Administration
             get { return this.FirstOrDefault(e => string.Equals(e.Element.GetAttribute(_keyName), key, StringComparison.OrdinalIgnoreCase)); }
         }
 
+        protected T AddElement(string key)
+        {
+            var element = (XmlElement)Parent.AppendChild(Parent.OwnerDocument.CreateElement(_elementName));
+            element.SetAttribute(_keyName, key);
+            return _create(element);
+        }
+
+        public void Remove(T element)
+        {
+            Parent.RemoveChild(element.Element);
+        }
+
         public IEnumerator<T> GetEnumerator()
         {
             return Parent.ChildNodes.OfType<XmlElement>().Where(e => e.Name == _elementName).Select(_create).GetEnumerator();
@@ -100,6 +129,80 @@ namespace Microsoft.Web.Administration
         internal string Get(string name)
         {
             return Element.GetAttribute(name);
+        }
+
+        /// <summary>An attribute's value: a number when it is one, 0 when it is not set.</summary>
+        public object this[string attributeName]
+        {
+            get
+            {
+                string value = Element.GetAttribute(attributeName);
+                int number;
+                return value.Length == 0 ? (object)0 : int.TryParse(value, out number) ? (object)number : value;
+            }
+            set { Element.SetAttribute(attributeName, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+
+        public ConfigurationElement GetChildElement(string elementName)
+        {
+            return new ConfigurationElement(ServerManager.Child(Element, elementName));
+        }
+    }
+
+    /// <summary>applicationHost.config, where a section for a site path sits in a location element.</summary>
+    public class Configuration
+    {
+        private readonly XmlElement _root;
+
+        internal Configuration(XmlElement root)
+        {
+            _root = root;
+        }
+
+        /// <summary>The section (as "a/b/c") that applies to the path ("site/application").</summary>
+        public ConfigurationSection GetSection(string sectionPath, string locationPath)
+        {
+            XmlElement location = _root.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "location" && e.GetAttribute("path") == locationPath);
+            if (location == null)
+            {
+                location = (XmlElement)_root.AppendChild(_root.OwnerDocument.CreateElement("location"));
+                location.SetAttribute("path", locationPath);
+            }
+            XmlElement element = location;
+            foreach (string part in sectionPath.Split('/'))
+                element = ServerManager.Child(element, part);
+            return new ConfigurationSection(element);
+        }
+    }
+
+    public class ConfigurationSection : ConfigurationElement
+    {
+        internal ConfigurationSection(XmlElement element) : base(element) { }
+    }
+
+    public class ApplicationPoolCollection : ConfigurationElementCollectionBase<ApplicationPool>
+    {
+        internal ApplicationPoolCollection(XmlElement pools) : base(pools, "add", "name", e => new ApplicationPool(e)) { }
+
+        public ApplicationPool Add(string name)
+        {
+            return AddElement(name);
+        }
+    }
+
+    public class ApplicationPool : ConfigurationElement
+    {
+        internal ApplicationPool(XmlElement element) : base(element) { }
+
+        public string Name
+        {
+            get { return Get("name"); }
+        }
+
+        public bool Enable32BitAppOnWin64
+        {
+            get { return Get("enable32BitAppOnWin64") == "true"; }
+            set { Element.SetAttribute("enable32BitAppOnWin64", value ? "true" : "false"); }
         }
     }
 
@@ -131,6 +234,16 @@ namespace Microsoft.Web.Administration
     public class ApplicationCollection : ConfigurationElementCollectionBase<Application>
     {
         internal ApplicationCollection(XmlElement site) : base(site, "application", "path", e => new Application(e)) { }
+
+        /// <summary>A new application at the path, its root virtual directory at the physical path.</summary>
+        public Application Add(string path, string physicalPath)
+        {
+            Application application = AddElement(path);
+            var root = (XmlElement)application.Element.AppendChild(application.Element.OwnerDocument.CreateElement("virtualDirectory"));
+            root.SetAttribute("path", "/");
+            root.SetAttribute("physicalPath", physicalPath);
+            return application;
+        }
     }
 
     public class Application : ConfigurationElement
@@ -140,6 +253,12 @@ namespace Microsoft.Web.Administration
         public string Path
         {
             get { return Get("path"); }
+        }
+
+        public string ApplicationPoolName
+        {
+            get { return Get("applicationPool"); }
+            set { Element.SetAttribute("applicationPool", value); }
         }
 
         public VirtualDirectoryCollection VirtualDirectories
