@@ -100,12 +100,12 @@ namespace AM.Activities
 
                     //Setting default values.
                     string periodicRestartMemory = string.Empty;
-                    Manifest.Properties.TryGetValue(ManifestProperties.PhysicalPath, out periodicRestartMemory);
+                    Manifest.Properties.TryGetValue(ManifestProperties.PeriodicRestartMemory, out periodicRestartMemory);
                     long PeriodicRestartMemory = 0;
                     // TryParse leaves 0 when the text is not a number.
                     long.TryParse(periodicRestartMemory, out PeriodicRestartMemory);
                     long PeriodicRestartPrivateMemory = 0;
-                    long.TryParse(periodicRestartMemory, out PeriodicRestartPrivateMemory);
+                    long.TryParse(Manifest.Properties[ManifestProperties.PeriodicRestartPrivateMemory], out PeriodicRestartPrivateMemory);
 
                     Log.Verbose("Web Portal Install Directory : {0}", physicalPath);
 
