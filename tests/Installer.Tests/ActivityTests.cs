@@ -96,6 +96,23 @@ namespace RAM.Tests
         }
 
         [Fact]
+        public void TheInstalledSuiteMustReachTheMinimumVersion()
+        {
+            string key = Path_("registry", "LocalMachine", "software", "microsoft", "windows", "currentversion", "uninstall", "suite");
+            Directory.CreateDirectory(key);
+            var env = new Dictionary<string, string> { { "MONO_REGISTRY_PATH", Path_("registry") } };
+            string properties = "<bag>" + Bag("CSI.CCSProduct", "Suite") + "</bag><context>" + Bag("CSI.MinCCSSuiteVersion", "11.1") + "</context>";
+
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"SuiteVersion\"\ntype=\"string\">11.0.1</value>\n</values>\n");
+            var older = Activity("AM.Activities.ValidateMinCCSVersion", properties, env);
+            Assert.Contains("Result: Failure", older.Output);
+            Assert.Contains("The installed suite is older than the required version 11.1.", older.Output);
+
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"SuiteVersion\"\ntype=\"string\">11.10.0</value>\n</values>\n");
+            Assert.Contains("Result: Success", Activity("AM.Activities.ValidateMinCCSVersion", properties, env).Output);
+        }
+
+        [Fact]
         public void CheckRunningConsolePassesWhenTheConsoleIsNotRunning()
         {
             Assert.Contains("Result: Success", Activity("AM.Activities.CheckRunningConsole", "").Output);
