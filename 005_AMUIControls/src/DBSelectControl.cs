@@ -47,7 +47,7 @@ namespace AM.UI.Controls
         private IActivityExecutionContext _context;
 
         private Authentication _authenticationType = Authentication.WindowsAuthentication;
-        private DatabaseType _databaseType = DatabaseType.AmSqlServer;
+        private DatabaseType _databaseType = DatabaseType.AMDatabse;
         private string _credentialsString = string.Empty;
         private string _databaseKeyValueString = string.Empty;
         private DatabaseParameters _databaseParameters = null;
@@ -72,7 +72,7 @@ namespace AM.UI.Controls
                 _databaseType = value;
                 switch (_databaseType)
                 {
-                    case DatabaseType.AmSqlServer:
+                    case DatabaseType.AMDatabse:
                         label_ContentDescription.Text = Resources.ASDB_CONTENT_DESCRIPTION;
                         break;
                     default:
@@ -233,7 +233,7 @@ namespace AM.UI.Controls
             // Any type other than AmSqlServer returns the base string unchanged.
             switch (DatabaseType)
             {
-                case DatabaseType.AmSqlServer:
+                case DatabaseType.AMDatabse:
                     {
                         // This removes the ";Initial Catalog=<name>" segment from its place after
                         // Data Source. The next lines append the catalog and Encrypt pair at the
@@ -390,7 +390,7 @@ namespace AM.UI.Controls
 
             switch (DatabaseType)
             {
-                case DatabaseType.AmSqlServer:
+                case DatabaseType.AMDatabse:
                     tmpStr = PropertyBag.Instance.Properties["CSI.Defaults.DBParams.AM.DatabaseName"];
                     break;
             }
@@ -736,7 +736,7 @@ namespace AM.UI.Controls
         {
             Log.Verbose("Entering DBSelectControl_Load");
 
-            string sqlServerName = PropertyBag.Instance.Properties[Activities.DatabaseParameters.PropertyKeys.ServerRestored];
+            string sqlServerName = PropertyBag.Instance.Properties[this.DatabaseParameters.PropertyKeys.ServerRestored];
 
             // A restored server fixes the server, the encryption choice and the login mode from
             // stored properties and makes them read-only.
@@ -747,7 +747,7 @@ namespace AM.UI.Controls
                 this.button_PickSQLServerInstance.Enabled = false;
 
                 bool UseExistingDatabase = false;
-                if (!bool.TryParse(PropertyBag.Instance.Properties[Activities.DatabaseParameters.PropertyKeys.UseExistingDatabase], out UseExistingDatabase))
+                if (!bool.TryParse(PropertyBag.Instance.Properties[this.DatabaseParameters.PropertyKeys.UseExistingDatabase], out UseExistingDatabase))
                 {
                     UseExistingDatabase = false;
                 }
@@ -755,7 +755,7 @@ namespace AM.UI.Controls
                 // Use Encryption
                 bool useSSL = false;
                 // A missing or unparsable value gives false.
-                if (!bool.TryParse(PropertyBag.Instance.Properties[Activities.DatabaseParameters.PropertyKeys.UseSSL], out useSSL))
+                if (!bool.TryParse(PropertyBag.Instance.Properties[this.DatabaseParameters.PropertyKeys.UseSSL], out useSSL))
                 {
                     useSSL = false;
                 }
@@ -767,7 +767,7 @@ namespace AM.UI.Controls
                 this.checkBox_UseSSL.Enabled = false;
 
                 // Set database credential
-                string tmpAuthenticationType = PropertyBag.Instance.Properties[Activities.DatabaseParameters.PropertyKeys.AuthenticationType];
+                string tmpAuthenticationType = PropertyBag.Instance.Properties[this.DatabaseParameters.PropertyKeys.AuthenticationType];
                 // This local shadows the field. The field is set inside SelectAuthentication
                 // through AuthenticationType.
                 Authentication _authenticationType = Authentication.WindowsAuthentication;

@@ -4,6 +4,10 @@
 //
 //   InstallerHost <activity class> <properties file>
 //
+// Given the database page (AM.UI.Controls.DBSelectControl) instead, it shows the page in a window
+// as a wizard page would, with the context and database parameters set, and prints what the page
+// reports until the window closes.
+//
 // The properties file:
 //   <activity name="AM.BackupFiles">
 //     <manifest><property name=".." value=".."/></manifest>    the activity's manifest properties
@@ -29,7 +33,7 @@ namespace InstallerHost
             }
 
             new ConsoleLogger();
-            Type type = new[] { typeof(AM.Activities.BackupFiles), typeof(AM.Content.Activities.ContentStartUpActivity) }
+            Type type = new[] { typeof(AM.Activities.BackupFiles), typeof(AM.Content.Activities.ContentStartUpActivity), typeof(AM.UI.Controls.DBSelectControl) }
                 .Select(t => t.Assembly.GetType(args[0])).FirstOrDefault(t => t != null);
             if (type == null)
             {
@@ -49,6 +53,9 @@ namespace InstallerHost
                 foreach (XmlElement element in xml.ChildNodes.OfType<XmlElement>())
                     context.Properties.AddXml(xml.GetAttribute("name"), element.OuterXml);
 
+            if (type == typeof(AM.UI.Controls.DBSelectControl))
+                return ShowDatabasePage(context);
+
             var activity = (ActivityInstance)Activator.CreateInstance(type, true);
             activity.Manifest = manifest;
             manifest.Activity = activity;
@@ -63,6 +70,23 @@ namespace InstallerHost
             Console.WriteLine("StatusText: " + activity.Status.StatusText);
             Console.WriteLine("FailureMessage: " + activity.FailureMessage);
             return result.Succeeded ? 0 : 1;
+        }
+
+        private static int ShowDatabasePage(ActivityExecutionContext context)
+        {
+            var page = new AM.UI.Controls.DBSelectControl
+            {
+                Context = context,
+                DatabaseParameters = new AM.Activities.DatabaseParameters(AM.Activities.DatabaseType.AMDatabse),
+                DatabaseType = AM.Activities.DatabaseType.AMDatabse,
+                Dock = System.Windows.Forms.DockStyle.Fill
+            };
+            page.InputsValidated += (source, valid) => Console.WriteLine("InputsValidated: {0} {1}", valid, page.ConnectionStringToDisplay);
+            var window = new System.Windows.Forms.Form { Text = "Database", Width = 560, Height = 480 };
+            window.Controls.Add(page);
+            System.Windows.Forms.Application.Run(window);
+            Console.WriteLine("ConnectionString: " + page.ConnectionStringToDisplay);
+            return 0;
         }
 
         private static void Load(XmlElement root, string section, PropertyCollection properties)
