@@ -51,6 +51,22 @@ namespace RAM.Tests
         }
 
         [Fact]
+        public void AnImportedDocumentIsValidatedThenReadInItsOwnNamespace()
+        {
+            var document = OCILXMLDocument.NewOcilXMLDocument(Stream(Ocil));
+            document.Load();
+
+            var questionnaire = Assert.Single(document.GetElements(document.GetElement("questionnaires"), "questionnaire"));
+            Assert.Equal("ocil:example.test:questionnaire:1", document.GetAttributeValue(questionnaire, "id", true));
+            Assert.Null(document.GetAttributeValue(questionnaire, "revision"));
+            Assert.Throws<System.Exception>(() => document.GetAttributeValue(questionnaire, "revision", true));
+            Assert.Single(document.GetDescendants(document.GetElement("test_actions"), "when_true"));
+
+            var invalid = OCILXMLDocument.NewOcilXMLDocument(Stream(Ocil.Replace("<title>Sample</title>", "<name>Sample</name>")));
+            Assert.Equal("The XML that you have selected is invalid.", Assert.Throws<System.Exception>(() => invalid.Load()).Message);
+        }
+
+        [Fact]
         public void MissingSchemaFilesAreAnError()
         {
             string error;
