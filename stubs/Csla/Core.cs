@@ -57,8 +57,8 @@ namespace Csla.Core
     {
         /// <summary>
         /// Brings a loaded value to the property's type: null and DBNull become the type's default,
-        /// nullable and non-nullable forms convert both ways, integers become enums, and dates and
-        /// text become SmartDate.
+        /// nullable and non-nullable forms convert both ways, integers become enums, dates and text
+        /// become SmartDate, and a SmartDate becomes its text ("" when empty).
         /// </summary>
         public static object To(Type target, object value)
         {
@@ -72,7 +72,7 @@ namespace Csla.Core
             if (type == typeof(SmartDate))
                 return value is string ? SmartDate.Parse((string)value) : new SmartDate(Convert.ToDateTime(value, CultureInfo.CurrentCulture));
             if (value is SmartDate)
-                return To(target, ((SmartDate)value).IsEmpty ? null : (object)((SmartDate)value).Date);
+                return type == typeof(string) ? ((SmartDate)value).Text : To(target, ((SmartDate)value).IsEmpty ? null : (object)((SmartDate)value).Date);
             if (type == typeof(Guid))
                 return value is string ? new Guid((string)value) : new Guid((byte[])value);
             if (type == typeof(string))
