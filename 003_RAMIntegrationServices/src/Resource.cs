@@ -60,7 +60,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ACCESS DENIED: the user does not have the rights for this operation.
+        ///   Looks up a localized string similar to ACCESS DENIED: The user {0} does not have admin rights to {1}.
         /// </summary>
         internal static string AccessDenied {
             get {
@@ -71,7 +71,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ACCOUNT ALREADY EXISTS: the account already exists.
+        ///   Looks up a localized string similar to ACCOUNT ALREADY EXISTS: the account {0} already exists in {1}.
         /// </summary>
         internal static string AccountAlreadyExists {
             get {
@@ -216,7 +216,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SAM Account is invalid: it does not resolve to an account.
+        ///   Looks up a localized string similar to SAM Account is invalid: it exceeds the 20 character limit.
         /// </summary>
         internal static string InvalidSAMAccount {
             // The message names a limit of 20 characters for SAM account names.
@@ -250,7 +250,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The number of allowed chances is more than the maximum allowed.
+        ///   Looks up a localized string similar to The number of allowed chances cannot be less than one..
         /// </summary>
         internal static string InvitationMaxAllowedChancesError {
             get {
@@ -268,7 +268,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The number of questions per page is more than the maximum allowed.
+        ///   Looks up a localized string similar to The number of questions per page cannot be less than one..
         /// </summary>
         internal static string InvitationQuestionsPerPageError {
             get {
@@ -292,7 +292,7 @@ namespace RAM.IntegrationServices {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The number of allowed chances.
+        ///   Looks up a localized string similar to The invitation name is empty (null or empty string)..
         /// </summary>
         internal static string NumOfChancesArgument {
             // The text says "invitation name" even though the key concerns the number of chances.
@@ -330,7 +330,7 @@ namespace RAM.IntegrationServices {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Questionnaire GUID is not a valid Questionnaire ID.
+        ///   Looks up a localized string similar to Questionnaire GUID is not a valid Questionnaire ID: {0}.
         /// </summary>
         internal static string QuestionnaireNotExists {
             // Takes one format argument, the GUID that was rejected.

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using Csla.Serialization;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using RAMServices;
 
 namespace Alvovio.AM.Business
 {

@@ -8,6 +8,7 @@ using Csla.Serialization;
 using System.Data.SqlClient;
 using System.Data;
 using System.Security.Principal;
+using RAMServices;
 using RAMServices.Definitions;
 
 namespace Alvovio.AM.Business

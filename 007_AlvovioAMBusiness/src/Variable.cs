@@ -9,6 +9,7 @@ using Csla.Core;
 using Csla.Data;
 using System.Data;
 using System.Data.SqlClient;
+using RAMServices;
 
 namespace Alvovio.AM.Business
 {

@@ -10,6 +10,7 @@ using RAMServices.Client;
 using System.Xml.Serialization;
 
 using RAMServices.Definitions;
+using RAMServices;
 using System.IO;
 using Alvovio.AM.Util;
 using System.Data.Common;

@@ -1,4 +1,5 @@
 using System;
+using Alvovio.CSM.Reusables;
 using Alvovio.CSM.Reusables.Validation;
 
 namespace RAM.CertificateUitility

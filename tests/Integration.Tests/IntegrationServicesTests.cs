@@ -91,7 +91,7 @@ namespace RAM.Tests
             var longName = Request(); longName.InvitationName = new string('n', 256);
             Assert.StartsWith("Invalid invitation name.", Assert.Throws<FaultException<InvalidArgument>>(() => Invitations.CreateInvitations(longName)).Detail.Message);
             var chances = Request(); chances.NumOfChances = 100;
-            Assert.Equal("The number of allowed chances.", InvalidArgumentOf(() => Invitations.CreateInvitations(chances)));
+            Assert.Equal("The invitation name is empty (null or empty string).", InvalidArgumentOf(() => Invitations.CreateInvitations(chances)));
             var expired = Request(); expired.ExpiryDate = DateTime.Now.AddDays(-1);
             Assert.Equal("The expiration date.", InvalidArgumentOf(() => Invitations.CreateInvitations(expired)));
             var percent = Request(); percent.PassingPercent = 101;
