@@ -27,6 +27,7 @@ namespace Alvovio.AM.Util
 
         public abstract bool IsVirtualDirectoryExists(string siteName, string virtualDirectory);
 
+        /// <summary>The site's http and https bindings.</summary>
         protected abstract List<SiteBinding> GetBindings(string siteName);
 
         /// <summary>

@@ -47,7 +47,9 @@ namespace Alvovio.AM.Util
         {
             using (ServerManager serverManager = new ServerManager())
             {
-                return serverManager.Sites[siteName].Bindings.Select(b => new SiteBinding
+                // Only http and https bindings carry an IP address, port and host header; a site's
+                // net.tcp or net.pipe bindings (such as "808:*") don't.
+                return serverManager.Sites[siteName].Bindings.Where(b => b.Protocol == "http" || b.Protocol == "https").Select(b => new SiteBinding
                 {
                     Protocol = b.Protocol,
                     Address = b.BindingInformation.Split(':')[0],

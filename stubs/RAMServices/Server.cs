@@ -1,12 +1,18 @@
 // Stand-in for the RAM application server's in-process service classes (RAMServices: users,
-// storage, RAMConfiguration, BaseService). The RAM server hosts the integration services and sits
-// on SQL Server; neither is in this repository. This plain stand-in grants every token request and
-// keeps in memory, for the life of the process, the accounts, invitations and settings it is
-// handed. The contract members that the integration services never call are not part of it.
+// storage, RAMConfiguration, BaseService); the RAM server is a host, not in this repository. It
+// grants every token request; keeps in memory, for the life of the process, the accounts and
+// invitations it is handed; lists the questionnaires (XMLQ documents, *.xml) of the folder named by
+// the environment variable RAM_XMLQ_FOLDER (default: Questionnaires beside the program), each
+// with the GUID and name of its assessment.module root's guid and text attributes; and answers
+// configuration values from the program's appSettings. The contract members that the
+// integration services never call throw NotSupportedException.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
+using System.Xml.Linq;
 using RAMServices.Definitions;
 
 namespace RAMServices
@@ -125,32 +131,42 @@ namespace RAMServices
     /// <summary>The questionnaires (XMLQ) and the invitations sent, with their progress.</summary>
     public class storage : BaseService, IStorageService
     {
-        private static readonly Dictionary<Guid, KeyValuePair<XMLQType, string>> Questionnaires = new Dictionary<Guid, KeyValuePair<XMLQType, string>>();
+        public const string QuestionnaireFolderVariable = "RAM_XMLQ_FOLDER";
         private static readonly List<NewInvitationType> Invitations = new List<NewInvitationType>();
+
+        /// <summary>The questionnaires of the folder, each record with its document, read anew on every call.</summary>
+        private static Dictionary<Guid, KeyValuePair<XMLQType, string>> Questionnaires()
+        {
+            string folder = Environment.GetEnvironmentVariable(QuestionnaireFolderVariable);
+            if (string.IsNullOrEmpty(folder))
+                folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Questionnaires");
+            var questionnaires = new Dictionary<Guid, KeyValuePair<XMLQType, string>>();
+            if (!Directory.Exists(folder))
+                return questionnaires;
+            foreach (string file in Directory.GetFiles(folder, "*.xml").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                string xml = File.ReadAllText(file);
+                XElement module = XDocument.Parse(xml).Root;
+                var record = new XMLQType { QuestionnaireGUID = new Guid((string)module.Attribute("guid")), QuestionnaireName = (string)module.Attribute("text") };
+                questionnaires[record.QuestionnaireGUID] = new KeyValuePair<XMLQType, string>(record, xml);
+            }
+            return questionnaires;
+        }
 
         public XMLQType[] ListXMLQs()
         {
-            lock (Questionnaires)
-            {
-                return Questionnaires.Values.Select(q => q.Key).ToArray();
-            }
+            return Questionnaires().Values.Select(q => q.Key).ToArray();
         }
 
         public string GetXMLQ(Guid QuestionnaireGUID)
         {
-            lock (Questionnaires)
-            {
-                KeyValuePair<XMLQType, string> questionnaire;
-                return Questionnaires.TryGetValue(QuestionnaireGUID, out questionnaire) ? questionnaire.Value : null;
-            }
+            KeyValuePair<XMLQType, string> questionnaire;
+            return Questionnaires().TryGetValue(QuestionnaireGUID, out questionnaire) ? questionnaire.Value : null;
         }
 
         public bool XMLQExists(Guid QuestionnaireGUID)
         {
-            lock (Questionnaires)
-            {
-                return Questionnaires.ContainsKey(QuestionnaireGUID);
-            }
+            return Questionnaires().ContainsKey(QuestionnaireGUID);
         }
 
         /// <summary>Keeps each invitation, with a new invitation GUID and the template and group given.</summary>
@@ -280,18 +296,12 @@ namespace RAMServices
         List<Guid> IStorageService.GetArtifactFilesToDelete(string artifactfileList) { throw Unsupported(); }
     }
 
-    /// <summary>The server's configuration values, by key.</summary>
+    /// <summary>The server's configuration values, by key: the program's appSettings.</summary>
     public class RAMConfiguration : BaseService
     {
-        private static readonly Dictionary<string, string> Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
         public string GetString(string Key)
         {
-            lock (Values)
-            {
-                string value;
-                return Values.TryGetValue(Key, out value) ? value : null;
-            }
+            return ConfigurationManager.AppSettings[Key];
         }
     }
 }

@@ -10,7 +10,8 @@ namespace RAM.Tests
     /// <summary>
     /// The integration services' host example, started as the README starts it, in a folder laid
     /// out as an install (Application Server beside webclient). Mono's registry, the IIS stand-in's
-    /// file and the Windows groups (a private /etc/group in which this user is a RAM power user,
+    /// file (a site with a net.tcp binding beside its https one), the questionnaires the RAM server
+    /// stand-in holds and the Windows groups (a private /etc/group in which this user is a RAM power user,
     /// or not) are the test's own.
     /// </summary>
     public class IntegrationHost : IDisposable
@@ -18,6 +19,8 @@ namespace RAM.Tests
         readonly Process _process;
         public readonly string Root = Run.TempDir();
         public readonly int Port;
+        public static readonly Guid PasswordPolicy = new Guid("11111111-2222-3333-4444-555555555555");
+        public static readonly Guid PhysicalSecurity = new Guid("66666666-7777-8888-9999-000000000000");
 
         public string WebConfig
         {
@@ -43,7 +46,12 @@ namespace RAM.Tests
             Value(Path.Combine(registry, "alvovio", "responseassessmentserver", "ramserver"), "<value name=\"Name\"\ntype=\"string\">RA_portal</value>\n<value name=\"AdminName\"\ntype=\"string\">AM_admin</value>");
             string iis = Path.Combine(Root, "applicationHost.config");
             File.WriteAllText(iis, "<configuration><system.applicationHost><sites><site name='AM' id='1'><application path='/'><virtualDirectory path='/RA_portal'/></application>" +
-                "<application path='/AM_admin'/><bindings><binding protocol='https' bindingInformation='*:8443:am.example.test'/></bindings></site></sites></system.applicationHost></configuration>");
+                "<application path='/AM_admin'/><bindings><binding protocol='net.tcp' bindingInformation='808:*'/><binding protocol='https' bindingInformation='*:8443:am.example.test'/></bindings></site></sites></system.applicationHost></configuration>");
+
+            string questionnaires = Path.Combine(Root, "questionnaires");
+            Directory.CreateDirectory(questionnaires);
+            File.WriteAllText(Path.Combine(questionnaires, "password.xml"), "<assessment.module guid='" + PasswordPolicy + "' text='Password policy' version='1'><Property Name='Owner' Value='IT'/><group guid='g1' text='Passwords'/></assessment.module>");
+            File.WriteAllText(Path.Combine(questionnaires, "physical.xml"), "<assessment.module guid='" + PhysicalSecurity + "' text='Physical security' version='1'><Property Name='Owner' Value='Facilities'/><group guid='g2' text='Doors'/></assessment.module>");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -59,6 +67,7 @@ namespace RAM.Tests
             };
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             psi.EnvironmentVariables["APPLICATIONHOST_CONFIG"] = iis;
+            psi.EnvironmentVariables["RAM_XMLQ_FOLDER"] = questionnaires;
             var ready = new System.Threading.ManualResetEventSlim();
             var output = new System.Text.StringBuilder();
             _process = new Process { StartInfo = psi };

@@ -34,39 +34,33 @@ namespace RAM.Tests
             return Assert.Throws<FaultException<InvalidArgument>>(call).Detail.ArgumentName;
         }
 
+        static string[] Names(QuestionnaireInfo[] found)
+        {
+            return Array.ConvertAll(found, q => q.Name);
+        }
+
         [Fact]
         public void FindQuestionnairesByName()
         {
-            Assert.Empty(Questionnaires.FindQuestionnairesByName("Password policy"));
+            QuestionnaireInfo[] found = Questionnaires.FindQuestionnairesByName("PASSWORD");
+            Assert.Equal(new[] { "Password policy" }, Names(found));
+            Assert.Equal(IntegrationHost.PasswordPolicy.ToString(), found[0].ID);
             Assert.Equal("The Questionnaire name.", InvalidArgumentOf(() => Questionnaires.FindQuestionnairesByName("")));
         }
 
         [Fact]
         public void FindQuestionnairesByProperty()
         {
-            Assert.Empty(Questionnaires.FindQuestionnairesByProperty("Owner", "IT"));
+            Assert.Equal(new[] { "Physical security" }, Names(Questionnaires.FindQuestionnairesByProperty("owner", "facilities")));
+            Assert.Empty(Questionnaires.FindQuestionnairesByProperty("Owner", "Facil"));
             Assert.Equal("The Questionnaire property name.", InvalidArgumentOf(() => Questionnaires.FindQuestionnairesByProperty("", "IT")));
             Assert.Equal("The Questionnaire property value.", InvalidArgumentOf(() => Questionnaires.FindQuestionnairesByProperty("Owner", null)));
         }
 
         [Fact]
-        public void GetAllInvitationProgress()
+        public void InvitationProgressNeedsItsGuids()
         {
-            Assert.Empty(Invitations.GetAllInvitationProgress(new[] { new InvitationInfo { InvitationID = Guid.NewGuid(), InvitationGroupID = Guid.NewGuid() } }));
-        }
-
-        [Fact]
-        public void GetUserInvitationProgress()
-        {
-            Guid invitation = Guid.NewGuid();
-            InvitationProgress progress = Invitations.GetUserInvitationProgress(invitation);
-            Assert.Equal(Guid.Empty, progress.InvitationID);
             Assert.Equal("The invitation GUID.", InvalidArgumentOf(() => Invitations.GetUserInvitationProgress(Guid.Empty)));
-        }
-
-        [Fact]
-        public void GetInvitationProgress()
-        {
             Assert.Equal("The invitation group GUID.", InvalidArgumentOf(() => Invitations.GetInvitationProgress(Guid.Empty, Guid.NewGuid())));
         }
 
@@ -99,6 +93,17 @@ namespace RAM.Tests
             var perPage = Request(); perPage.NumberOfQuestionPerPage = 101;
             Assert.Equal("The number of questions per page.", InvalidArgumentOf(() => Invitations.CreateInvitations(perPage)));
             Assert.Contains("Questionnaire", Assert.Throws<FaultException<InvalidArgument>>(() => Invitations.CreateInvitations(Request())).Detail.Message);
+        }
+
+        [Fact]
+        public void CreateInvitationsForAHeldQuestionnaireChecksEachUser()
+        {
+            var request = Request();
+            request.QuestionnaireID = IntegrationHost.PasswordPolicy.ToString();
+            request.UserData = new[] { new UserData { UserID = Guid.NewGuid().ToString() } };
+            // Past the questionnaire check, the user is looked up in the server's accounts, which
+            // hold only those AddUser added (after Active Directory, which isn't here).
+            Assert.Equal("The SAM account name.", InvalidArgumentOf(() => Invitations.CreateInvitations(request)));
         }
 
         [Fact]

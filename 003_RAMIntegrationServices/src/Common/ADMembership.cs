@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
+using Alvovio.AM.Util;
 using RAMServices.Definitions;
 using BusinessADHelper = Alvovio.AM.Business.ADHelper;
 
@@ -12,13 +13,19 @@ namespace RAM.ADHelper
     /// </summary>
     public class ADMembership
     {
-        /// <summary>The SID of the user or group of that name, as text; null when none is found.</summary>
+        private const string SamAccountFilter = "(&(!(objectClass=computer))(|(objectClass=user)(objectClass=group))(sAMAccountName={0}))";
+
+        /// <summary>The SID of the user or group whose SAM account name that is, as text; null when none is found.</summary>
         public string GetSid(string accountName)
         {
             string domain, sam;
             Split(accountName, out domain, out sam);
-            SearchResult account = BusinessADHelper.ResolveUserAndGroup(sam, domain, new[] { BusinessADHelper.Prop_ObjectSID }, more => { }, 1, false, false).FirstOrDefault();
-            return account == null ? null : BusinessADHelper.GetSID(account).Value;
+            using (DirectoryEntry searchRoot = new DirectoryEntry("LDAP://" + BusinessADHelper.GetDefaultNamingContent(domain)))
+            {
+                string filter = string.Format(SamAccountFilter, LdapFilterHelper.EscapeLdapFilterValue(sam));
+                SearchResult account = BusinessADHelper.SearchDirectory(searchRoot, filter, new[] { BusinessADHelper.Prop_ObjectSID }, 1).FirstOrDefault();
+                return account == null ? null : BusinessADHelper.GetSID(account).Value;
+            }
         }
 
         internal static void Split(string accountName, out string domain, out string sam)
