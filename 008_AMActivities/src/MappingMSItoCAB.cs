@@ -233,7 +233,7 @@ namespace AM.Activities
 
                                             string strDirectory = Child.Name.Remove(index1);
                                             Log.Verbose("PC dir: {0}",strDirectory );
-                                            string strDirPath = strInstallDir + "\\Application Server\\PlatformContent\\" + strDirectory;
+                                            string strDirPath = Path.Combine(strInstallDir, "Application Server", "PlatformContent", strDirectory);
                                             DirectoryInfo di = new DirectoryInfo(strDirPath);
 
                                             // Only subfolders are searched, recursively; XML files
@@ -309,7 +309,7 @@ namespace AM.Activities
 
                                     string strDirectory = Child.Name.Remove(index1);
                                     Log.Verbose("PC dir: {0}", strDirectory);
-                                    string strDirPath = strInstallDir + "\\Application Server\\PlatformContent\\" + strDirectory;
+                                    string strDirPath = Path.Combine(strInstallDir, "Application Server", "PlatformContent", strDirectory);
                                     DirectoryInfo di = new DirectoryInfo(strDirPath);
 
                                     foreach (DirectoryInfo dir in di.GetDirectories())

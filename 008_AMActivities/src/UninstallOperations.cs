@@ -36,7 +36,7 @@ namespace AM.Activities
                             string remoteContentDir;
                             remoteContentDir = (string)remoteKey.GetValue("ContentDirectory");
                             //** delete the CCS_AM folder **// 
-                            string symHelpContentDirPath = Path.Combine(remoteContentDir, @"EN_US\CCS_AM_SYMHELP");
+                            string symHelpContentDirPath = Path.Combine(remoteContentDir, "EN_US", "CCS_AM_SYMHELP");
                             Log.Verbose("Alvovio Help Content Folder:" + symHelpContentDirPath);
 
                             // Delete operation

@@ -1,6 +1,8 @@
 // The installer activities' host example: plays the part of the installer framework. It creates
 // the activity named on its command line, gives it the manifest, context and setup properties and
-// the XML properties of a small file, runs it (Undo when it fails) and prints its status.
+// the XML properties of a small file, puts the rest of the setup the file declares (registered
+// activities, sequences, licences) into the framework's registries, runs it (a Run that throws is
+// a failure; Undo when it fails) and prints its status and what it changed in the framework.
 //
 //   InstallerHost <activity class> <properties file>
 //
@@ -14,8 +16,14 @@
 //     <context><property name=".." value=".."/></context>      the execution context's properties
 //     <bag><property name=".." value=".."/></bag>              the setup's shared properties
 //     <xml name="CSI.CSM.BackupFiles"><BackupFile .../></xml>  XML properties, one element each
+//     <registered name=".." state="NotInstalled" enabled="true" visible="true" install="false">
+//       <registered name=".." state=".."/>                     the setup's other activities and
+//     </registered>                                            their children (state: CSI.Core.State)
+//     <sequence name=".."><activity name=".."/></sequence>     a sequence of registered activities
+//     <license feature=".." version=".." prompt=".."/>         one licence of a feature
 //   </activity>
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using CSI.Core;
@@ -56,12 +64,35 @@ namespace InstallerHost
             if (type == typeof(AM.UI.Controls.DBSelectControl))
                 return ShowDatabasePage(context);
 
+            foreach (XmlElement registered in root.SelectNodes("registered"))
+                Register(registered);
+            foreach (XmlElement sequence in root.SelectNodes("sequence"))
+                ActivityRegistry.Instance.Sequences[sequence.GetAttribute("name")] = sequence.SelectNodes("activity").OfType<XmlElement>()
+                    .Select(a => ActivityRegistry.Instance.Activities[a.GetAttribute("name")]).ToList();
+            foreach (XmlElement license in root.SelectNodes("license"))
+            {
+                List<ActivityLicenseCollection> licenses;
+                if (!LicenseRegistry.Instance.LicensedActivities.licenses.TryGetValue(license.GetAttribute("feature"), out licenses))
+                    LicenseRegistry.Instance.LicensedActivities.licenses[license.GetAttribute("feature")] = licenses = new List<ActivityLicenseCollection>();
+                licenses.Add(new ActivityLicenseCollection { LicenseVersion = license.GetAttribute("version"), PromptLicenseVersion = license.GetAttribute("prompt") });
+            }
+
             var activity = (ActivityInstance)Activator.CreateInstance(type, true);
             activity.Manifest = manifest;
             manifest.Activity = activity;
             ActivityRegistry.Instance.Activities[manifest.Name] = manifest;
 
-            IActivityResult result = activity.Run(context);
+            Dictionary<string, string> before = Framework();
+            IActivityResult result;
+            try
+            {
+                result = activity.Run(context);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                result = ActivityResult.Failure;
+            }
             if (!result.Succeeded)
                 activity.Undo(context);
 
@@ -69,7 +100,46 @@ namespace InstallerHost
             Console.WriteLine("Status: " + activity.Status.Status);
             Console.WriteLine("StatusText: " + activity.Status.StatusText);
             Console.WriteLine("FailureMessage: " + activity.FailureMessage);
+            string value;
+            foreach (KeyValuePair<string, string> changed in Framework().Where(p => !before.TryGetValue(p.Key, out value) || value != p.Value))
+                Console.WriteLine("Changed: {0}: {1}", changed.Key, changed.Value);
             return result.Succeeded ? 0 : 1;
+        }
+
+        /// <summary>An activity of the setup other than the one that runs: registered by name, with its state and children.</summary>
+        private sealed class RegisteredActivity : ActivityInstance
+        {
+        }
+
+        private static ActivityManifest Register(XmlElement element)
+        {
+            var manifest = new ActivityManifest(element.GetAttribute("name"))
+            {
+                Enabled = element.GetAttribute("enabled") != "false",
+                Visible = element.GetAttribute("visible") != "false",
+                InstallActivity = element.GetAttribute("install") == "true"
+            };
+            manifest.Activity = new RegisteredActivity { Manifest = manifest };
+            if (element.HasAttribute("state"))
+                ((IActivityInstanceView)manifest.Activity).State.State = (State)Enum.Parse(typeof(State), element.GetAttribute("state"));
+            foreach (XmlElement child in element.SelectNodes("registered"))
+                manifest.Children[child.GetAttribute("name")] = Register(child);
+            ActivityRegistry.Instance.Activities[manifest.Name] = manifest;
+            return manifest;
+        }
+
+        /// <summary>What an activity may change in the framework: the setup's properties, the registered activities' Enabled and Visible, the licence versions.</summary>
+        private static Dictionary<string, string> Framework()
+        {
+            var state = new Dictionary<string, string>();
+            foreach (string key in PropertyBag.Instance.Properties.Keys)
+                state["bag " + key] = PropertyBag.Instance.Properties[key];
+            foreach (IActivityManifest registered in ActivityRegistry.Instance.Activities.Values)
+                state["activity " + registered.Name] = string.Format("Enabled={0} Visible={1}", registered.Enabled, registered.Visible);
+            foreach (KeyValuePair<string, List<ActivityLicenseCollection>> feature in LicenseRegistry.Instance.LicensedActivities.licenses)
+                for (int i = 0; i < feature.Value.Count; i++)
+                    state[string.Format("license {0}[{1}]", feature.Key, i)] = string.Format("LicenseVersion={0} PromptLicenseVersion={1}", feature.Value[i].LicenseVersion, feature.Value[i].PromptLicenseVersion);
+            return state;
         }
 
         private static int ShowDatabasePage(ActivityExecutionContext context)

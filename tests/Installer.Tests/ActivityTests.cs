@@ -34,6 +34,27 @@ namespace RAM.Tests
             return "<property name='" + name + "' value='" + value + "'/>";
         }
 
+        /// <summary>Writes string values into a key under HKLM\SOFTWARE of the test's own Mono registry; returns that registry's environment.</summary>
+        Dictionary<string, string> Registry(string key, params string[] nameValues)
+        {
+            string dir = Path.Combine(Path_("registry", "LocalMachine", "software"), key);
+            Directory.CreateDirectory(dir);
+            string values = "";
+            for (int i = 0; i < nameValues.Length; i += 2)
+                values += "<value name=\"" + nameValues[i] + "\"\ntype=\"string\">" + nameValues[i + 1] + "</value>\n";
+            File.WriteAllText(Path.Combine(dir, "values.xml"), "<values>\n" + values + "</values>\n");
+            return new Dictionary<string, string> { { "MONO_REGISTRY_PATH", Path_("registry") } };
+        }
+
+        /// <summary>A msiexec first on the PATH that writes its arguments, one a line, to bin/args.txt and exits with 0.</summary>
+        Dictionary<string, string> Msiexec()
+        {
+            Directory.CreateDirectory(Path_("bin"));
+            File.WriteAllText(Path_("bin", "msiexec.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
+            Run.Launch("chmod", _dir, null, "+x", Path_("bin", "msiexec.exe"));
+            return new Dictionary<string, string> { { "PATH", Path_("bin") + ":" + Environment.GetEnvironmentVariable("PATH") } };
+        }
+
         [Fact]
         public void BackupFilesCopiesEachFileIntoItsFolder()
         {
@@ -145,6 +166,174 @@ namespace RAM.Tests
         {
             var run = Activity("AM.Activities.ImportContent", "<xml name='CSI.AM.ImportContent'><Content File='" + Path_("missing.xmlq") + "' ConnectionString='Data Source=127.0.0.1,1'/></xml>");
             Assert.Contains("Result: Success", run.Output);
+        }
+
+        [Fact]
+        public void CheckCCSAMAdminRoleRefusesAUserOutsideTheGroup()
+        {
+            var run = Activity("AM.Activities.CheckCCSAMAdminRole", "");
+            Assert.Contains("Result: Failure", run.Output);
+            Assert.Contains("You must be a member of the RAM_Administrators group", run.Output);
+        }
+
+        [Fact]
+        public void MappingMSIToCABRecordsThePresentFeaturesAndTheirContent()
+        {
+            string content = Path_("install", "Application Server", "PlatformContent", "ESM", "windows");
+            Directory.CreateDirectory(Path.Combine(content, "sub"));
+            File.WriteAllText(Path.Combine(content, "Policy.xml"), "");
+            File.WriteAllText(Path.Combine(content, "sub", "Audit.xml"), "");
+            File.WriteAllText(Path.Combine(content, "sub", "TargetTypes.xml"), "");
+            string setup = "<context>" + Bag("CSI.InstalledVersion", "11.1") + Bag("CSI.InstallDir", Path_("install")) + "</context>" +
+                "<bag>" + Bag("CSI.CabPackageStatesManifest", Path_("states", "CabPackageStates.xml")) + "</bag>" +
+                "<registered name='AM.Install' state='Succeeded'><registered name='ServerFeature' state='PresentAndGood'/>" +
+                "<registered name='Docs' state='NotPresent'><registered name='ESMPlatformContentFeature' state='PresentAndGood'/></registered></registered>";
+
+            Assert.Contains("Result: Success", Activity("AM.Activities.MappingMSIToCAB", setup + "<xml name='CSI.CSM.MapMSIToCAB'><MapMSIToCAB MSIActivityName='AM.Install' CacheDir='Server'/></xml>").Output);
+            var states = new XmlDocument();
+            states.Load(Path_("states", "CabPackageStates.xml"));
+            var features = new List<string>();
+            foreach (XmlAttribute name in states.SelectNodes("CabPackageStates/CabPackage[@Name='Server']/Feature[@Version='11.1']/@Name"))
+                features.Add(name.Value);
+            Assert.Equal(new[] { "ServerFeature", "ESMPlatformContentFeatureForUnix", "ESMPlatformContentFeatureForWindows", "Policy", "Audit" }, features);
+
+            var malformed = Activity("AM.Activities.MappingMSIToCAB", setup + "<xml name='CSI.CSM.MapMSIToCAB'><Mapping/></xml>");
+            Assert.Contains("Result: Failure", malformed.Output);
+        }
+
+        [Fact]
+        public void ContentMaintenanceSetsTheCabActivitiesOfTheCachedManifestAndTheirChildren()
+        {
+            Directory.CreateDirectory(Path_("cache", "Content"));
+            File.WriteAllText(Path_("cache", "Content", "Content.Setup.Manifest.xml"), "<Packages><Package Type='Cab' File='Policies.cab'/><Package Type='Msi' File='Server.msi'/><Package Type='Cab' File='Other.cab'/></Packages>");
+
+            var run = Activity("AM.Activities.ContentMaintenance", "<manifest>" + Bag("EnableFeatures", "false") + Bag("VisibleFeatures", "true") + "</manifest>" +
+                "<bag>" + Bag("CSI.CachePath", Path_("cache")) + "</bag><registered name='AM.Policies.CABActivity'><registered name='PolicyFeature'/></registered><registered name='AM.Server.CABActivity'/>");
+
+            Assert.Contains("Result: Success", run.Output);
+            Assert.Contains("Changed: activity AM.Policies.CABActivity: Enabled=False Visible=True", run.Output);
+            Assert.Contains("Changed: activity PolicyFeature: Enabled=False Visible=True", run.Output);
+            Assert.DoesNotContain("AM.Server.CABActivity:", run.Output);
+        }
+
+        [Fact]
+        public void InitContentTakesTheInstalledServersFoldersOrFails()
+        {
+            string product = Bag("AM.Core.ProductName", "RAM Server");
+            Assert.Contains("Result: Failure", Activity("AM.Activities.InitContent", "<bag>" + product + "</bag>").Output);
+
+            Registry(@"microsoft/windows/currentversion/uninstall/ram server", "CacheDirectory", "/srv/cache");
+            var run = Activity("AM.Activities.InitContent", "<bag>" + product + "</bag>", Registry("alvovio/responseassessmentserver", "InstallDirectory", "/srv/ram"));
+            Assert.Contains("Result: Success", run.Output);
+            Assert.Contains("Changed: bag CSI.InstallDir: /srv/ram", run.Output);
+            Assert.Contains("Changed: bag CSI.CachePath: /srv/cache", run.Output);
+            Assert.Contains("Changed: bag CSI.CopyCache: False", run.Output);
+        }
+
+        [Fact]
+        public void UpdateLicenseVersionForContentRaisesTheListedFeaturesLicences()
+        {
+            string licenses = "<license feature='Policies' version='10.0' prompt='10.0'/><license feature='Other' version='10.0' prompt='10.0'/>";
+            var run = Activity("AM.Activities.UpdateLicenseVersionForContent", "<manifest>" + Bag("AM_FeatureList", "Policies;Missing") + "</manifest>" +
+                "<bag>" + Bag("CSI.InstalledVersion", "11.10.10000.1000") + "</bag>" + licenses);
+            Assert.Contains("Changed: license Policies[0]: LicenseVersion=11.0 PromptLicenseVersion=11.1", run.Output);
+            Assert.DoesNotContain("license Other", run.Output);
+
+            var older = Activity("AM.Activities.UpdateLicenseVersionForContent", "<manifest>" + Bag("AM_FeatureList", "Policies") + "</manifest>" +
+                "<bag>" + Bag("CSI.InstalledVersion", "11.2") + "</bag>" + licenses);
+            Assert.Contains("Changed: license Policies[0]: LicenseVersion=11.0 PromptLicenseVersion=10.0", older.Output);
+        }
+
+        [Fact]
+        public void DeleteContentUninstallkeyRemovesTheContentVersionOnly()
+        {
+            var env = Registry(@"microsoft/windows/currentversion/uninstall/ram server", "ContentVersion", "11.1", "CacheDirectory", "/srv/cache");
+            Assert.Contains("Result: Success", Activity("AM.Activities.DeleteContentUninstallkey", "<bag>" + Bag("AM.Core.ProductName", "RAM Server") + "</bag>", env).Output);
+            string values = File.ReadAllText(Path.Combine(Path_("registry", "LocalMachine", "software"), @"microsoft/windows/currentversion/uninstall/ram server", "values.xml"));
+            Assert.DoesNotContain("ContentVersion", values);
+            Assert.Contains("CacheDirectory", values);
+        }
+
+        [Fact]
+        public void BackupRestoreActivityKeepsTheLegacyRepositoryOnTheMediaAndRestoresIt()
+        {
+            Directory.CreateDirectory(Path_("legacy", "Repository", "evidence"));
+            File.WriteAllText(Path_("legacy", "Repository", "evidence", "a.txt"), "kept");
+            string media = Bag("CSI.MediaPath", Path_("media"));
+
+            Assert.Contains("Result: Success", Activity("AM.Activities.BackupRestoreActivity", "<manifest>" + Bag("BackupRestore", "Backup") + "</manifest><bag>" + media + Bag("CSI.Lagecy.Server.InstallDir", Path_("legacy")) + "</bag>").Output);
+            Assert.Equal("kept", File.ReadAllText(Path_("media", "BackupDir", "Repository", "evidence", "a.txt")));
+            Assert.Contains("Result: Success", Activity("AM.Activities.BackupRestoreActivity", "<manifest>" + Bag("BackupRestore", "Restore") + "</manifest><bag>" + media + Bag("CSI.Server.InstallDir", Path_("new")) + "</bag>").Output);
+            Assert.Equal("kept", File.ReadAllText(Path_("new", "Repository", "evidence", "a.txt")));
+        }
+
+        [Fact]
+        public void DetectInstallSourceLocationTakesTheCachePath()
+        {
+            Assert.Contains("Changed: bag CSI.SourcePath: /srv/cache", Activity("AM.Activities.DetectInstallSourceLocation", "<bag>" + Bag("CSI.CachePath", "/srv/cache") + "</bag>").Output);
+        }
+
+        [Fact]
+        public void EnableSymHelpUninstallActivityEnablesTheRegisteredUninstall()
+        {
+            var run = Activity("AM.Activities.EnableSymHelpUninstallActivity", "<registered name='CSI.CSM.SymHelp.UnInstall' enabled='false'/>");
+            Assert.Contains("Changed: activity CSI.CSM.SymHelp.UnInstall: Enabled=True", run.Output);
+        }
+
+        [Fact]
+        public void ShowWarningMessageOnAddFeaturePageActivityWarnsOnlyWhenContentIsSelected()
+        {
+            string registered = "<registered name='AM.Install' state='NotInstalled' install='true'/><registered name='Hidden.Install' state='NotInstalled' install='true' visible='false'/>" +
+                "<registered name='Done.Install' state='Succeeded' install='true'/><registered name='Other' state='NotInstalled'/><registered name='Content.Install' state='NotInstalled' install='true'/>";
+            string sequence = "<activity name='AM.Install'/><activity name='Hidden.Install'/><activity name='Done.Install'/><activity name='Other'/>";
+
+            var none = Activity("AM.Activities.ShowWarningMessageOnAddFeaturePageActivity", registered + "<sequence name='CSI.Anchor.CSIExecuteSequence'>" + sequence + "</sequence>");
+            Assert.Contains("Result: Success", none.Output);
+            Assert.DoesNotContain("Content is selected", none.Output);
+            // With content selected it shows the warning box (no display here to show it on).
+            var content = Activity("AM.Activities.ShowWarningMessageOnAddFeaturePageActivity", registered + "<sequence name='CSI.Anchor.CSIExecuteSequence'>" + sequence + "<activity name='Content.Install'/></sequence>");
+            Assert.Contains("Content is selected : Content.Install", content.Output);
+        }
+
+        [Fact]
+        public void InstallSymHelpHandsMsiexecTheDetectedParametersExpanded()
+        {
+            var run = Activity("AM.Activities.InstallSymHelp", "<bag>" + Bag("CSI.LogsFolderPath", Path_("logs")) + Bag("AM.SymHelp.MSI", Path_("media", "Help.msi")) +
+                Bag("AM.SymHelp.InstallParams", "INSTALLDIR=\"${AM.SymHelp.InstallDir}\"") + Bag("AM.SymHelp.InstallDir", "/opt/help") + "</bag>", Msiexec());
+            Assert.Contains("Result: Success", run.Output);
+            Assert.Equal(new[] { "/quiet", "/l*v", Path_("logs", "AlvovioHelpInstall.log"), "/i", Path_("media", "Help.msi"), "INSTALLDIR=/opt/help" }, File.ReadAllLines(Path_("bin", "args.txt")));
+        }
+
+        [Fact]
+        public void UninstallSymHelpDeletesTheContentUnregistersAndUninstalls()
+        {
+            Directory.CreateDirectory(Path_("help", "CCS_AM", "en"));
+            var env = Registry("alvovio/symhelp", "CCS_AM", "registered", "Other", "kept");
+            foreach (var path in Msiexec()) env.Add(path.Key, path.Value);
+
+            var run = Activity("AM.Activities.UninstallSymHelp", "<bag>" + Bag("CSI.LogsFolderPath", Path_("logs")) + Bag("AM.SymHelp.ContentDir.CCS", Path_("help", "CCS_AM")) +
+                Bag("AM.SymHelp.MSI.ProductCode", "{11111111-2222-3333-4444-555555555555}") + "</bag>", env);
+            Assert.Contains("Result: Success", run.Output);
+            Assert.False(Directory.Exists(Path_("help", "CCS_AM")));
+            string values = File.ReadAllText(Path_("registry", "LocalMachine", "software", "alvovio", "symhelp", "values.xml"));
+            Assert.DoesNotContain("CCS_AM", values);
+            Assert.Contains("kept", values);
+            Assert.Equal(new[] { "/quiet", "/l*v", Path_("logs", "AlvovioHelpUninstall.log"), "/x", "{11111111-2222-3333-4444-555555555555}" }, File.ReadAllLines(Path_("bin", "args.txt")));
+        }
+
+        [Fact]
+        public void DatabaseActivitiesRenamesTheFirstScriptThenStartsCreateDb()
+        {
+            Directory.CreateDirectory(Path_("support"));
+            File.Copy(Run.Exe("ReplaceDBName.exe"), Path_("support", "ReplaceDBName.exe"));
+            File.WriteAllText(Path_("support", "webcore_9.sql"), "USE RAM_DB\n");
+
+            var run = Activity("AM.Activities.DatabaseActivities", "<bag>" + Bag("AM.Server.Expanded.SupportDir", Path_("support")) + Bag("CSI.LogsFolderPath", Path_("logs")) +
+                Bag("CSI.Defaults.DBParams.AM.DatabaseName", "RAM_DB") + Bag("CSI.AM.DBParams.DatabaseName", "MyDb") + Bag("CSI.AM.DBParams.Server", "SQLBOX") + "</bag>");
+            Assert.Equal("USE MyDb\n", File.ReadAllText(Path_("support", "webcore_9.sql")));
+            // CreateDb.exe isn't in this repository: the activity stops where it starts it.
+            Assert.Contains("Launching " + Path_("support", "CreateDb.exe") + " server=\"SQLBOX\" dbname=\"MyDb\" scriptsdir=\"" + Path_("support") + "\" specfile=\"db_specs.xml\" logfile=\"" + Path_("logs", "AMInstallLog_9.log") + "\" dbcreation=True", run.Output);
+            Assert.Contains("Result: Failure", run.Output);
         }
     }
 

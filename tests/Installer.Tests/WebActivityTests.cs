@@ -120,5 +120,36 @@ namespace RAM.Tests
             Assert.Equal("8", iis.SelectSingleNode("//location[@path='AM/RA_portal']/system.webServer/security/access/@sslFlags").Value);
             Assert.Equal("8", iis.SelectSingleNode("//location[@path='AM/AM_admin']/system.webServer/security/access/@sslFlags").Value);
         }
+
+        [Fact]
+        public void Enable64bitAppinApplicationpoolTurnsOff32BitForBothPools()
+        {
+            File.WriteAllText(IisFile, "<configuration><system.applicationHost><applicationPools><add name='AMPool' enable32BitAppOnWin64='true'/><add name='AMAdminPool' enable32BitAppOnWin64='true'/>" +
+                "<add name='Other' enable32BitAppOnWin64='true'/></applicationPools><sites/></system.applicationHost></configuration>");
+            var run = Activity("AM.Activities.Enable64bitAppinApplicationpool", Properties("bag", "CSI.AM.ApplicationPoolName", "AMPool", "CSI.AM.Admin.ApplicationPoolName", "AMAdminPool"));
+            Assert.Contains("Result: Success", run.Output);
+            Assert.Equal("false false true", string.Join(" ", Array.ConvertAll(new[] { "AMPool", "AMAdminPool", "Other" }, pool => Iis().SelectSingleNode("//add[@name='" + pool + "']/@enable32BitAppOnWin64").Value)));
+        }
+
+        [Fact]
+        public void ShortcutActivityLinksTheAdminConsoleAndUninstallRemovesTheLink()
+        {
+            string key = Path.Combine(_dir, "registry", "LocalMachine", "software", "alvovio", "responseassessmentserver", "ramserver");
+            Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"Name\"\ntype=\"string\">RA_portal</value>\n<value name=\"AdminName\"\ntype=\"string\">AM_admin</value>\n</values>\n");
+            File.WriteAllText(IisFile, "<configuration><system.applicationHost><sites><site name='AM' id='1'><application path='/'/><application path='/AM_admin'/>" +
+                "<bindings><binding protocol='https' bindingInformation='*:8443:am.example.test'/></bindings></site></sites></system.applicationHost></configuration>");
+            const string database = "<xml name='CSI.CSM.AM.DBParams'><DBParams Server='127.0.0.1,1' DatabaseName='RAM' AuthenticationType='SQLAuthentication' ConnectionString='Data Source=127.0.0.1,1;User ID=a;Password=b;Connect Timeout=1'/></xml>";
+
+            // The admin base URL can't reach SQL Server here; that is only logged.
+            var run = Activity("AM.Activities.ShortcutActivity", Properties("bag", "CSI.InstallMode", "FreshInstall") + database);
+            Assert.Contains("Result: Success", run.Output);
+            Assert.Contains("Changed: bag AM.AdminWebConsoleURL: https://am.example.test:8443/AM_admin/admin", run.Output);
+            string[] links = Directory.GetFiles(_dir, "*.url", SearchOption.AllDirectories);
+            Assert.Equal("[InternetShortcut]\nURL=https://am.example.test:8443/AM_admin/admin\n", File.ReadAllText(Assert.Single(links)));
+
+            Assert.Contains("Result: Success", Activity("AM.Activities.ShortcutActivity", Properties("bag", "CSI.InstallMode", "Uninstall")).Output);
+            Assert.False(File.Exists(links[0]));
+        }
     }
 }
