@@ -108,8 +108,8 @@ namespace Alvovio.CSM.Certificates
                 {
                     keys = (AsymmetricCipherKeyPair)ReadPem(inKeyFile, keyFilePassword);
                 }
-                var subject = new X509Name(string.Format("C={0},ST={1},L={2},O={3},OU={4},CN={5}",
-                    config["C"], config["ST"], config["L"], config["O"], config["OU"], config["CN"]));
+                var subject = new X509Name(new[] { X509Name.C, X509Name.ST, X509Name.L, X509Name.O, X509Name.OU, X509Name.CN },
+                    new[] { config["C"], config["ST"], config["L"], config["O"], config["OU"], config["CN"] });
                 var request = new Pkcs10CertificationRequest(new Asn1SignatureFactory(Algorithm(signatureAlgorithm), keys.Private), subject, keys.Public, null);
                 WritePem(config["default_keyfile"], keys.Private, keyPassword);
                 WritePem(config["request_file"], request, null);

@@ -45,6 +45,13 @@ namespace Csla
             Invoke(New<T>(), "DataPortal_Delete", true, criteria);
         }
 
+        /// <summary>Runs the command's DataPortal_Execute and returns the command.</summary>
+        public static T Execute<T>(T command)
+        {
+            Invoke(command, "DataPortal_Execute");
+            return command;
+        }
+
         public static T CreateChild<T>()
         {
             T obj = New<T>();

@@ -35,10 +35,10 @@ namespace RAM.Tests
         }
 
         [Fact]
-        public void OnlyAdministratorsAndPowerUsersPassTheContentCheck()
+        public void AContentCommandRefusesACallerOutsideTheRamGroups()
         {
             // This machine's user is in neither RAM_Administrators nor RAM_PowerUsers.
-            Assert.Throws<AccessDeniedException>(() => ValidateHelper.AuthorizeAdminOrPowerUsers());
+            Assert.Throws<AccessDeniedException>(() => Csla.DataPortal.Execute(new DeleteOcilDocumentCommand { OcilId = "ocil:org.example:questionnaire:1" }));
         }
 
         [Fact]

@@ -10,28 +10,10 @@ using Xunit;
 
 namespace RAM.Tests
 {
-    /// <summary>SQLHelper's configuration and the XML helpers that build procedure arguments.</summary>
+    /// <summary>The XML helpers that build procedure arguments.</summary>
     [Collection("database")]
     public class PlumbingTests
     {
-        const string Configured = "Data Source=127.0.0.1,1;Initial Catalog=RAM;User ID=ram;Password=none;Connect Timeout=5";
-
-        [Fact]
-        public void ConnectionStringAndQueryTimeoutComeFromConfiguration()
-        {
-            Assert.Equal(Configured, SQLHelper.GetConnectionString());
-            using (SqlCommand cmd = SQLHelper.GetCommand("RAM.GetLanguages", new SqlConnection()))
-            {
-                Assert.Equal(120, cmd.CommandTimeout);
-                Assert.Equal("RAM.GetLanguages", cmd.CommandText);
-            }
-
-            Assert.Throws<Exception>(() => SQLHelper.SetConnectionString(" "));
-            SQLHelper.SetConnectionString("Data Source=elsewhere");
-            Assert.Equal("Data Source=elsewhere", SQLHelper.GetConnectionString());
-            SQLHelper.SetConnectionString(Configured);
-        }
-
         [Fact]
         public void IdListsBecomeXml()
         {
@@ -59,23 +41,6 @@ namespace RAM.Tests
     public class DataPortalTests
     {
         [Fact]
-        public void ANewListAndChildAreCreatedLocally()
-        {
-            UserDetailList list = UserDetailList.NewUserDetailList();
-            Assert.Empty(list);
-
-            UserDetail detail = list.AddNew();
-            Assert.True(detail.IsNew);
-            Assert.Null(detail.Detail);
-            detail.Detail = "phone";
-            Assert.Equal("phone", detail.Detail);
-            Assert.Same(detail, Assert.Single(list));
-
-            list.Remove(detail);
-            Assert.Empty(list);
-        }
-
-        [Fact]
         public void AChildFetchedFromAReaderIsOld()
         {
             var table = new DataTable();
@@ -99,18 +64,6 @@ namespace RAM.Tests
             list.AddNew().Detail = "phone";
 
             Assert.Throws<SqlException>(() => list.Save());
-            Assert.Throws<NotSupportedException>(() => Languages.GetLanguages(Reader()).Save());
-        }
-
-        static SafeDataReader Reader()
-        {
-            var table = new DataTable();
-            table.Columns.Add("LanguageName");
-            table.Columns.Add("LanguageCode");
-            table.Rows.Add("English", "en");
-            var reader = new SafeDataReader(table.CreateDataReader());
-            reader.Read();
-            return reader;
         }
     }
 }

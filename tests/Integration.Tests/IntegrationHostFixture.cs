@@ -10,9 +10,9 @@ namespace RAM.Tests
     /// <summary>
     /// The integration services' host example, started as the README starts it, in a folder laid
     /// out as an install (Application Server beside webclient). Mono's registry, the IIS stand-in's
-    /// file (a site with a net.tcp binding beside its https one), the questionnaires the RAM server
-    /// stand-in holds and the Windows groups (a private /etc/group in which this user is a RAM power user,
-    /// or not) are the test's own.
+    /// file (the default site, and the portal's site with a net.tcp binding beside its https one),
+    /// the questionnaires the RAM server stand-in holds and the Windows groups (a private
+    /// /etc/group in which this user is a RAM power user, or not) are the test's own.
     /// </summary>
     public class IntegrationHost : IDisposable
     {
@@ -45,7 +45,7 @@ namespace RAM.Tests
             Value(Path.Combine(registry, "microsoft", "inetstp"), "<value name=\"MajorVersion\"\ntype=\"int\">10</value>\n<value name=\"MinorVersion\"\ntype=\"int\">0</value>");
             Value(Path.Combine(registry, "alvovio", "responseassessmentserver", "ramserver"), "<value name=\"Name\"\ntype=\"string\">RA_portal</value>\n<value name=\"AdminName\"\ntype=\"string\">AM_admin</value>");
             string iis = Path.Combine(Root, "applicationHost.config");
-            File.WriteAllText(iis, "<configuration><system.applicationHost><sites><site name='AM' id='1'><application path='/'><virtualDirectory path='/RA_portal'/></application>" +
+            File.WriteAllText(iis, "<configuration><system.applicationHost><sites><site name='Default Web Site' id='2'><application path='/'/><bindings><binding protocol='http' bindingInformation='*:80:'/></bindings></site><site name='AM' id='1'><application path='/'><virtualDirectory path='/RA_portal'/></application>" +
                 "<application path='/AM_admin'/><bindings><binding protocol='net.tcp' bindingInformation='808:*'/><binding protocol='https' bindingInformation='*:8443:am.example.test'/></bindings></site></sites></system.applicationHost></configuration>");
 
             string questionnaires = Path.Combine(Root, "questionnaires");

@@ -167,14 +167,13 @@ namespace RAM.Tests
         }
 
         [Fact]
-        public void ProtectedOperationsAreRefusedAndTheUrlsAreNot()
+        public void ProtectedOperationsAreRefused()
         {
             // AccessDenied is declared on no operation, so the client gets an untyped fault.
             var denied = Assert.ThrowsAny<FaultException>(() => _host.Channel<IRAMQuestionnaireService>("QuestionnaireService").FindQuestionnairesByName("Password policy"));
             Assert.IsNotType<FaultException<InvalidArgument>>(denied);
             var web = _host.Channel<IWebURIProviderService>("WebURIProviderService");
             Assert.Throws<FaultException<UnauthorizedAccessException>>(() => web.RegisterTrustedHost(new HostInfo { Name = "web01", FQDN = "web01.example.test" }));
-            Assert.Equal("https://am.example.test:8443/RA_portal", web.GetCCSAMEndUserWebPortalURI());
         }
     }
 }

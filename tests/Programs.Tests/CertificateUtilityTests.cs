@@ -25,9 +25,11 @@ namespace RAM.Tests
             get { return Path.Combine(_dir, "sslbindings.txt"); }
         }
 
+        string _exe = Run.Exe("CertificateUtility.exe");
+
         Run Certificate(params string[] args)
         {
-            var all = new List<string> { "-m", "sh", "-c", "mount --bind \"$0\" /etc/mono/certstore && exec mono \"$@\"", _store, Run.Exe("CertificateUtility.exe") };
+            var all = new List<string> { "-m", "sh", "-c", "mount --bind \"$0\" /etc/mono/certstore && exec mono \"$@\"", _store, _exe };
             all.AddRange(args);
             return Run.Launch("unshare", _dir, new Dictionary<string, string> { { "SSL_BINDINGS_FILE", Bindings } }, all.ToArray());
         }
@@ -40,10 +42,18 @@ namespace RAM.Tests
         [Fact]
         public void InstallMakesStoresAndBindsACertificateThenCleansUp()
         {
+            // A copy of the program whose configured organization holds a comma.
+            string app = Path.Combine(_dir, "app");
+            Directory.CreateDirectory(app);
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(_exe)))
+                File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+            _exe = Path.Combine(app, "CertificateUtility.exe");
+            File.WriteAllText(_exe + ".config", File.ReadAllText(_exe + ".config").Replace("value=\"Organization\"", "value=\"Acme, Inc.\""));
+
             var run = Certificate("0", "18443", "Secr3t", "false");
 
             Assert.True(run.ExitCode == 0, run.Output);
-            Assert.Single(StoredCertificates());
+            Assert.Contains("O=\"Acme, Inc.\"", new System.Security.Cryptography.X509Certificates.X509Certificate2(Assert.Single(StoredCertificates())).Subject);
             Assert.StartsWith("0.0.0.0:18443 Root ", File.ReadAllText(Bindings));
             Assert.False(Directory.Exists(Path.Combine(_dir, "ca")));
             Assert.Empty(Directory.GetFiles(_dir, "*.p12"));

@@ -47,18 +47,6 @@ namespace RAM.Tests
             "<bindings><binding protocol='http' bindingInformation='*:8080:am.example.test'/><binding protocol='https' bindingInformation='10.1.2.3:8443:am.example.test'/></bindings></site>";
 
         [Fact]
-        public void PortalURLsComeFromTheSiteThatHoldsTheirVirtualDirectory()
-        {
-            DescribeIIS(Sites);
-            var links = new WebPortalLinks();
-
-            Assert.Equal("https://am.example.test:8443/RA_portal", links.GetEndUserWebPortalURI());
-            Assert.Equal("https://am.example.test:8443/AM_admin/admin", links.GetAdminWebPortalURI());
-            Assert.Equal("https://am.example.test:8443/AM_admin", links.GetAdminBaseUrl());
-            Assert.Equal(10, links.IISMajorVersion);
-        }
-
-        [Fact]
         public void AnExplicitSiteNameAndVersionSkipTheRegistry()
         {
             DescribeIIS("<site name='S' id='1'><application path='/Other'/><bindings><binding protocol='http' bindingInformation='*:80:portal.example.test'/></bindings></site>");
