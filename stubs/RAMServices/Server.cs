@@ -133,9 +133,10 @@ namespace RAMServices
     {
         public const string QuestionnaireFolderVariable = "RAM_XMLQ_FOLDER";
         private static readonly List<NewInvitationType> Invitations = new List<NewInvitationType>();
+        private readonly Lazy<Dictionary<Guid, KeyValuePair<XMLQType, string>>> _questionnaires = new Lazy<Dictionary<Guid, KeyValuePair<XMLQType, string>>>(ReadQuestionnaires);
 
-        /// <summary>The questionnaires of the folder, each record with its document, read anew on every call.</summary>
-        private static Dictionary<Guid, KeyValuePair<XMLQType, string>> Questionnaires()
+        /// <summary>The questionnaires of the folder, each record with its document; read once by each storage service, which serves one call.</summary>
+        private static Dictionary<Guid, KeyValuePair<XMLQType, string>> ReadQuestionnaires()
         {
             string folder = Environment.GetEnvironmentVariable(QuestionnaireFolderVariable);
             if (string.IsNullOrEmpty(folder))
@@ -155,18 +156,18 @@ namespace RAMServices
 
         public XMLQType[] ListXMLQs()
         {
-            return Questionnaires().Values.Select(q => q.Key).ToArray();
+            return _questionnaires.Value.Values.Select(q => q.Key).ToArray();
         }
 
         public string GetXMLQ(Guid QuestionnaireGUID)
         {
             KeyValuePair<XMLQType, string> questionnaire;
-            return Questionnaires().TryGetValue(QuestionnaireGUID, out questionnaire) ? questionnaire.Value : null;
+            return _questionnaires.Value.TryGetValue(QuestionnaireGUID, out questionnaire) ? questionnaire.Value : null;
         }
 
         public bool XMLQExists(Guid QuestionnaireGUID)
         {
-            return Questionnaires().ContainsKey(QuestionnaireGUID);
+            return _questionnaires.Value.ContainsKey(QuestionnaireGUID);
         }
 
         /// <summary>Keeps each invitation, with a new invitation GUID and the template and group given.</summary>
