@@ -1,11 +1,14 @@
 // Stand-in for the RAM application server's in-process service classes (RAMServices: users,
 // storage, RAMConfiguration, BaseService); the RAM server is a host, not in this repository. It
-// grants every token request; keeps in memory, for the life of the process, the accounts and
-// invitations it is handed; lists the questionnaires (XMLQ documents, *.xml) of the folder named by
-// the environment variable RAM_XMLQ_FOLDER (default: Questionnaires beside the program), each
-// with the GUID and name of its assessment.module root's guid and text attributes; and answers
-// configuration values from the program's appSettings. The contract members that the
-// integration services never call throw NotSupportedException.
+// grants every token request; holds the user accounts (GUID, name, e-mail address, group or not)
+// of the XML file named by the environment variable RAM_ACCOUNTS_FILE (<accounts><account guid
+// name email group/></accounts>; no file: no accounts), with those it is handed, and keeps the
+// invitations it is handed in memory, for the life of the process; lists the questionnaires
+// (XMLQ documents, *.xml) of the folder named by the environment variable RAM_XMLQ_FOLDER
+// (default: Questionnaires beside the program), each with the GUID and name of its
+// assessment.module root's guid and text attributes; and answers configuration values from the
+// program's appSettings. The contract members that the integration services never call throw
+// NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -59,10 +62,26 @@ namespace RAMServices
         string[] IBaseService.GetEffectiveMembers(string DomainGroupName) { throw Unsupported(); }
     }
 
-    /// <summary>The user accounts, by GUID.</summary>
+    /// <summary>The user accounts, by GUID: those of the accounts file, then those created.</summary>
     public class users : BaseService, IUserService
     {
-        private static readonly List<UserAccountType> Accounts = new List<UserAccountType>();
+        public const string AccountsFileVariable = "RAM_ACCOUNTS_FILE";
+        private static readonly List<UserAccountType> Accounts = ReadAccounts();
+
+        /// <summary>The accounts file's account elements (guid, name, email, group); none without the file.</summary>
+        private static List<UserAccountType> ReadAccounts()
+        {
+            string file = Environment.GetEnvironmentVariable(AccountsFileVariable);
+            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+                return new List<UserAccountType>();
+            return XDocument.Load(file).Root.Elements("account").Select(a => new UserAccountType
+            {
+                UserGUID = new Guid((string)a.Attribute("guid")),
+                Username = (string)a.Attribute("name"),
+                EmailAddress = (string)a.Attribute("email"),
+                IsGroup = (bool?)a.Attribute("group") ?? false
+            }).ToList();
+        }
 
         private static UserAccountType Find(Func<UserAccountType, bool> match)
         {

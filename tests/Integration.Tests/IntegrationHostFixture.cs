@@ -11,7 +11,7 @@ namespace RAM.Tests
     /// The integration services' host example, started as the README starts it, in a folder laid
     /// out as an install (Application Server beside webclient). Mono's registry, the IIS stand-in's
     /// file (the default site, and the portal's site with a net.tcp binding beside its https one),
-    /// the questionnaires the RAM server stand-in holds and the Windows groups (a private
+    /// the questionnaires and accounts the RAM server stand-in holds and the Windows groups (a private
     /// /etc/group in which this user is a RAM power user, or not) are the test's own.
     /// </summary>
     public class IntegrationHost : IDisposable
@@ -21,6 +21,8 @@ namespace RAM.Tests
         public readonly int Port;
         public static readonly Guid PasswordPolicy = new Guid("11111111-2222-3333-4444-555555555555");
         public static readonly Guid PhysicalSecurity = new Guid("66666666-7777-8888-9999-000000000000");
+        public static readonly Guid JDoe = new Guid("aaaaaaaa-0000-0000-0000-000000000001");
+        public static readonly Guid ASmith = new Guid("aaaaaaaa-0000-0000-0000-000000000002");
 
         public string WebConfig
         {
@@ -53,6 +55,9 @@ namespace RAM.Tests
             File.WriteAllText(Path.Combine(questionnaires, "password.xml"), "<assessment.module guid='" + PasswordPolicy + "' text='Password policy' version='1'><Property Name='Owner' Value='IT'/><group guid='g1' text='Passwords'/></assessment.module>");
             File.WriteAllText(Path.Combine(questionnaires, "physical.xml"), "<assessment.module guid='" + PhysicalSecurity + "' text='Physical security' version='1'><Property Name='Owner' Value='Facilities'/><group guid='g2' text='Doors'/></assessment.module>");
 
+            string accounts = Path.Combine(Root, "accounts.xml");
+            File.WriteAllText(accounts, "<accounts><account guid='" + JDoe + "' name='EXAMPLE\\jdoe' email='jdoe@example.test'/><account guid='" + ASmith + "' name='EXAMPLE\\asmith' email='asmith@example.test' group='false'/></accounts>");
+
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -68,6 +73,7 @@ namespace RAM.Tests
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             psi.EnvironmentVariables["APPLICATIONHOST_CONFIG"] = iis;
             psi.EnvironmentVariables["RAM_XMLQ_FOLDER"] = questionnaires;
+            psi.EnvironmentVariables["RAM_ACCOUNTS_FILE"] = accounts;
             var ready = new System.Threading.ManualResetEventSlim();
             var output = new System.Text.StringBuilder();
             _process = new Process { StartInfo = psi };

@@ -101,14 +101,18 @@ namespace RAM.Tests
             var request = Request();
             request.QuestionnaireID = IntegrationHost.PasswordPolicy.ToString();
             request.UserData = new[] { new UserData { UserID = Guid.NewGuid().ToString() } };
-            // Past the questionnaire check, the user is looked up in the server's accounts, which
-            // hold only those AddUser added (after Active Directory, which isn't here).
             Assert.Equal("The SAM account name.", InvalidArgumentOf(() => Invitations.CreateInvitations(request)));
+            // A held account passes the server's look-up; its SID is then looked up in Active
+            // Directory, which isn't here.
+            request.UserData = new[] { new UserData { UserID = IntegrationHost.JDoe.ToString() }, new UserData { UserID = IntegrationHost.ASmith.ToString() } };
+            Assert.Contains("ADMembership.GetSid", Assert.Throws<FaultException<UnhandledException>>(() => Invitations.CreateInvitations(request)).Detail.StackTrace);
         }
 
         [Fact]
         public void DoesUserExistAndGetUserIDAndAddUser()
         {
+            Assert.True(Users.DoesUserExist("example\\JDOE"));
+            Assert.Equal(IntegrationHost.ASmith, Users.GetUserID("EXAMPLE\\asmith"));
             Assert.Equal("The SAM account name.", InvalidArgumentOf(() => Users.DoesUserExist("")));
             Assert.Equal("The SAM account name.", InvalidArgumentOf(() => Users.GetUserID(null)));
             Assert.Equal("The SAM account name.", InvalidArgumentOf(() => Users.AddUser(new ADAccountInfo { SAMAccountName = "" })));
