@@ -37,8 +37,7 @@ namespace RAM.Tests
                 File.Copy(file, Path.Combine(appServer, Path.GetFileName(file)));
 
             Directory.CreateDirectory(Path.Combine(Root, "webclient"));
-            File.WriteAllText(WebConfig, "<configuration><configSections><section name='trustedHosts' type='Alvovio.AM.Util.TrustedHostsSection, Alvovio.AM.Util'/></configSections>" +
-                "<trustedHosts><hosts/></trustedHosts><appSettings><add key='Other' value='kept'/></appSettings></configuration>");
+            File.WriteAllText(WebConfig, "<configuration><appSettings><add key='Other' value='kept'/></appSettings></configuration>");
 
             string groups = Path.Combine(Root, "group");
             File.WriteAllText(groups, File.ReadAllText("/etc/group") + (powerUser ? "RAM_PowerUsers:x:4990:" + Environment.UserName + "\n" : ""));

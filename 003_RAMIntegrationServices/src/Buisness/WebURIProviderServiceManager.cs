@@ -149,7 +149,12 @@ namespace RAM.IntegrationServices.Buisness
                 var config = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(
                     configFileMap, System.Configuration.ConfigurationUserLevel.None);
                 var hostsSection =
-                    config.GetSection("trustedHosts") as TrustedHostsSection ?? new TrustedHostsSection();
+                    config.GetSection("trustedHosts") as TrustedHostsSection;
+                if (hostsSection == null)
+                {
+                    hostsSection = new TrustedHostsSection();
+                    config.Sections.Add("trustedHosts", hostsSection);
+                }
                 // Hosts are matched by FQDN, ignoring case. SingleOrDefault throws if the file
                 // already holds two entries with the same FQDN, and that ends up as an
                 // UnhandledException fault.
