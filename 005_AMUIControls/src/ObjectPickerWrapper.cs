@@ -72,7 +72,10 @@ namespace AM.UI.Controls
 
                 // The scope block is released once the dialog has returned.
                 if (IntPtr.Zero != refScopeInitInfo)
+                {
                     Marshal.FreeHGlobal(refScopeInitInfo);
+                    refScopeInitInfo = IntPtr.Zero;
+                }
             }
             catch (Exception ex)
             {
@@ -103,6 +106,7 @@ namespace AM.UI.Controls
                     // to, before the block itself is freed.
                     Marshal.DestroyStructure(refScopeInitInfo, typeof(DSOP_SCOPE_INIT_INFO));
                     Marshal.FreeHGlobal(refScopeInitInfo);
+                    refScopeInitInfo = IntPtr.Zero;
                 }
 
             }
@@ -303,10 +307,8 @@ namespace AM.UI.Controls
                                 adObjPath[i].UPN = selection.pwzUPN;
                                 adObjPath[i].ADsPath = selection.pwzADsPath;
                                 adObjPath[i].ClassName = selection.pwzClass.ToLower();
-                                // Only the first selection is read. The other array slots keep
-                                // default values with null strings, and the array length is still
-                                // nItemCount.
-                                break;
+                                // Move on to the next DS_SELECTION in the list.
+                                dataHandle = new IntPtr(dataHandle.ToInt64() + Marshal.SizeOf(typeof(DS_SELECTION)));
                             }
                         }
                     }
