@@ -203,7 +203,7 @@ namespace Alvovio.AM.Business
                 foreach (SearchResult result in searchResults)
                 {
                     //Inform the user if more records available
-                    if (recordsFound == sizeLimit)
+                    if (sizeLimit != 0 && recordsFound == sizeLimit)
                     {
                         moreRecordsAvailable(true);
                         break;
