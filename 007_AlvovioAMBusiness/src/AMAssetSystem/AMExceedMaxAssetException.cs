@@ -15,14 +15,13 @@ namespace Alvovio.AM.Business.AMAssetSystem
         }
 
         /// <summary>
-        /// The formatted message is only logged; it is not passed to the base, so Message stays the
-        /// framework default.
+        /// The formatted message is passed to the base and also logged.
         /// </summary>
         public AMExceedMaxAssetException(int maxAssetCount)
+            : base(String.Format("Cannot create assessment for more than {0} assets. Please select less assets",
+                                 maxAssetCount))
         {
-            String message = String.Format("Cannot create assessment for more than {0} assets. Please select less assets",
-                                           maxAssetCount);
-            Logger.Instance.Error(message);
+            Logger.Instance.Error(Message);
         }
 
         public AMExceedMaxAssetException(String message)
