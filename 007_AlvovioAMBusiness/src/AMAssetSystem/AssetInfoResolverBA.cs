@@ -372,7 +372,7 @@ namespace Alvovio.AM.Business.AMAssetSystem
                                         {
                                             // parent_assetInfo is null when the duplicate is a
                                             // root node reached at the first path step.
-                                            if (parent_assetInfo.ChildList.Count() > 0)
+                                            if (parent_assetInfo != null && parent_assetInfo.ChildList.Count() > 0)
                                             {
                                                 parent_assetInfo.ChildList.Remove(currentAssetInfo);
                                             }
