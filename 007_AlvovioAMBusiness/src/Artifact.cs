@@ -282,7 +282,7 @@ namespace Alvovio.AM.Business
             {
                 // The delete command is built from this procedure name, and the row is identified
                 // only by @Id.
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteArtifact", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = DbType.String;
