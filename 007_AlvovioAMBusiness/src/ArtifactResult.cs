@@ -206,7 +206,7 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@Provider", ReadProperty(ProviderProperty) == null ? (object)DBNull.Value : ReadProperty(ProviderProperty)).DbType = DbType.String;
                     // SubmitterUserId is nullable. Both a null value and Guid.Empty are sent as
                     // DBNull, so the database never stores an empty Guid as a submitter.
-                    cmd.Parameters.AddWithValue("@SubmitterUserId", (ReadProperty(SubmitterUserIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty(SubmitterUserIdProperty))).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@SubmitterUserId", ((ReadProperty(SubmitterUserIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty(SubmitterUserIdProperty))).DbType = DbType.Guid;
 
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
@@ -229,7 +229,7 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@ArtifactId", ReadProperty(ArtifactIdProperty)).DbType = DbType.String;
                     cmd.Parameters.AddWithValue("@Timestamp", ReadProperty(TimestampProperty).DBValue).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@Provider", ReadProperty(ProviderProperty) == null ? (object)DBNull.Value : ReadProperty(ProviderProperty)).DbType = DbType.String;
-                    cmd.Parameters.AddWithValue("@SubmitterUserId", (ReadProperty(SubmitterUserIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty(SubmitterUserIdProperty))).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@SubmitterUserId", ((ReadProperty(SubmitterUserIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty(SubmitterUserIdProperty))).DbType = DbType.Guid;
 
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
@@ -451,11 +451,12 @@ namespace Alvovio.AM.Business
 
             // Checks only the private field, not FieldManager. If the ResultToArtifactResultMap
             // getter has already loaded the list, new links are added to that loaded list.
-            // Otherwise a fresh empty list is created here and is never registered through
-            // LoadProperty. In that case the getter ignores it and fetches from the database.
+            // Otherwise a fresh empty list is created here and registered through
+            // LoadProperty, so the getter returns it instead of fetching from the database.
             if (_resultArtifactResultMapList == null)
             {
                 _resultArtifactResultMapList = ResultArtifactResultMapList.NewResultArtifactResultMapList();
+                LoadProperty(ResultArtifactResultMapListProperty, _resultArtifactResultMapList);
             }
             // Each call adds one new link row, and earlier links are not checked. Calling twice
             // with the same resultId queues two links for the same pair.
@@ -469,6 +470,7 @@ namespace Alvovio.AM.Business
             if (_testActionArtifactResultMapList == null)
             {
                 this._testActionArtifactResultMapList = TestActionArtifactResultMapList.NewTestActionArtifactResultMapList();
+                LoadProperty(TestActionArtifactResultMapListProperty, _testActionArtifactResultMapList);
             }
             // One link is added for each test action result, keyed by its Id. An empty list adds
             // no links.
@@ -485,6 +487,7 @@ namespace Alvovio.AM.Business
             if (_questionnaireArtifactResultMapList == null)
             {
                 this._questionnaireArtifactResultMapList = QuestionnaireArtifactResultMapList.NewQuestionnaireArtifactResultMapList();
+                LoadProperty(QuestionnaireArtifactResultMapListProperty, _questionnaireArtifactResultMapList);
             }
 
             // The HashSet stops the same questionnaire result id from appearing twice in one call.
