@@ -287,9 +287,9 @@ namespace Alvovio.AM.Business
                     // Null strings are sent as DBNull so the procedure receives SQL NULL rather
                     // than a missing parameter.
                     command.Parameters.AddWithValue("@MIMEType", ReadProperty(MIMETypeProperty) != null ? (object)ReadProperty(MIMETypeProperty) : DBNull.Value).DbType = DbType.String;
-                    // BinaryArtifactValue has no DBNull substitution, unlike the string
+                    // BinaryArtifactValue is sent as DBNull when null, like the string
                     // parameters.
-                    command.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty(BinaryArtifactValueProperty)).DbType = DbType.Binary;
+                    command.Parameters.AddWithValue("@BinaryArtifactValue", (object)ReadProperty(BinaryArtifactValueProperty) ?? DBNull.Value).DbType = DbType.Binary;
                     command.Parameters.AddWithValue("@TextArtifactValue", ReadProperty(TextArtifactValueProperty) != null ? (object)ReadProperty(TextArtifactValueProperty) : DBNull.Value).DbType = DbType.String;
                     command.Parameters.AddWithValue("@ReferenceArtifactValue", ReadProperty(ReferenceArtifactValueProperty) != null ? (object)ReadProperty(ReferenceArtifactValueProperty) : DBNull.Value).DbType = DbType.String;
                     command.Parameters.AddWithValue("@ArtifactDisplayName", ReadProperty(ArtifactDisplayNameProperty) != null ? (object)ReadProperty(ArtifactDisplayNameProperty) : DBNull.Value).DbType = DbType.String;
@@ -320,7 +320,7 @@ namespace Alvovio.AM.Business
                     command.Parameters.AddWithValue("@ArtifactResultId", ReadProperty(ArtifactResultIdProperty)).DbType = DbType.Guid;
                     command.Parameters.AddWithValue("@ArtifactTypeId", ReadProperty(ArtifactTypeIdProperty)).DbType = DbType.Byte;
                     command.Parameters.AddWithValue("@MIMEType", ReadProperty(MIMETypeProperty) != null ? (object)ReadProperty(MIMETypeProperty) : DBNull.Value).DbType = DbType.String;
-                    command.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty(BinaryArtifactValueProperty)).DbType = DbType.Binary;
+                    command.Parameters.AddWithValue("@BinaryArtifactValue", (object)ReadProperty(BinaryArtifactValueProperty) ?? DBNull.Value).DbType = DbType.Binary;
                     command.Parameters.AddWithValue("@TextArtifactValue", ReadProperty(TextArtifactValueProperty) != null ? (object)ReadProperty(TextArtifactValueProperty) : DBNull.Value).DbType = DbType.String;
                     command.Parameters.AddWithValue("@ReferenceArtifactValue", ReadProperty(ReferenceArtifactValueProperty) != null ? (object)ReadProperty(ReferenceArtifactValueProperty) : DBNull.Value).DbType = DbType.String;
                     command.Parameters.AddWithValue("@ArtifactDisplayName", ReadProperty(ArtifactDisplayNameProperty) != null ? (object)ReadProperty(ArtifactDisplayNameProperty) : DBNull.Value).DbType = DbType.String;
