@@ -306,7 +306,7 @@ namespace Alvovio.AM.Business
 					// default or fail, instead of storing NULL. The same rule holds for every
 					// nullable string below and in DataPortal_Update.
 					cmd.Parameters.AddWithValue("@MIMEType", ReadProperty<System.String>(MIMETypeProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(MIMETypeProperty)).DbType = DbType.String;
-					cmd.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty<System.Byte[]>(BinaryArtifactValueProperty)).DbType = DbType.Binary;
+					cmd.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty<System.Byte[]>(BinaryArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.Byte[]>(BinaryArtifactValueProperty)).DbType = DbType.Binary;
 					cmd.Parameters.AddWithValue("@TextArtifactValue", ReadProperty<System.String>(TextArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(TextArtifactValueProperty)).DbType = DbType.String;
 					cmd.Parameters.AddWithValue("@ReferenceArtifactValue", ReadProperty<System.String>(ReferenceArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(ReferenceArtifactValueProperty)).DbType = DbType.String;
 					cmd.Parameters.AddWithValue("@ArtifactDisplayName", ReadProperty<System.String>(ArtifactDisplayNameProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(ArtifactDisplayNameProperty)).DbType = DbType.String;
@@ -341,7 +341,7 @@ namespace Alvovio.AM.Business
 					cmd.Parameters.AddWithValue("@ArtifactResultId", ReadProperty<System.Guid>(ArtifactResultIdProperty)).DbType = DbType.Guid;
 					cmd.Parameters.AddWithValue("@ArtifactTypeId", ReadProperty<System.Byte>(ArtifactTypeIdProperty)).DbType = DbType.Byte;
 					cmd.Parameters.AddWithValue("@MIMEType", ReadProperty<System.String>(MIMETypeProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(MIMETypeProperty)).DbType = DbType.String;
-					cmd.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty<System.Byte[]>(BinaryArtifactValueProperty)).DbType = DbType.Binary;
+					cmd.Parameters.AddWithValue("@BinaryArtifactValue", ReadProperty<System.Byte[]>(BinaryArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.Byte[]>(BinaryArtifactValueProperty)).DbType = DbType.Binary;
 					cmd.Parameters.AddWithValue("@TextArtifactValue", ReadProperty<System.String>(TextArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(TextArtifactValueProperty)).DbType = DbType.String;
 					cmd.Parameters.AddWithValue("@ReferenceArtifactValue", ReadProperty<System.String>(ReferenceArtifactValueProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(ReferenceArtifactValueProperty)).DbType = DbType.String;
 					cmd.Parameters.AddWithValue("@ArtifactDisplayName", ReadProperty<System.String>(ArtifactDisplayNameProperty) == null ? (object)DBNull.Value : ReadProperty<System.String>(ArtifactDisplayNameProperty)).DbType = DbType.String;
