@@ -184,7 +184,7 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@AssetId", this.ReadProperty<Guid>(AssetIdProperty)).DbType = DbType.Guid;
                     // A parent of Guid.Empty is stored as NULL, so an empty parent and no parent
                     // end up the same in the table.
-                    cmd.Parameters.AddWithValue("@ParentId", this.ReadProperty<Guid?>(ParentIdProperty).Equals(Guid.Empty) ? DBNull.Value : (object)this.ReadProperty<Guid?>(ParentIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ParentId", this.ReadProperty<Guid?>(ParentIdProperty).GetValueOrDefault().Equals(Guid.Empty) ? DBNull.Value : (object)this.ReadProperty<Guid?>(ParentIdProperty)).DbType = DbType.Guid;
                     cmd.Parameters.AddWithValue("@IsSeleted", this.ReadProperty<byte>(IsSeletedProperty)).DbType = DbType.Byte;
                     Guid? rootId = this.ReadProperty<Guid?>(SelectedRootIdProperty);
                     // A missing root is sent as DBNull because AddWithValue cannot infer a type
@@ -212,7 +212,7 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@AssetId", this.ReadProperty<Guid>(AssetIdProperty)).DbType = DbType.Guid;
                     // Unlike insert, the update does not send SelectedNodeId, so a changed root is
                     // not saved through this path.
-                    cmd.Parameters.AddWithValue("@ParentId", this.ReadProperty<Guid?>(ParentIdProperty).Equals(Guid.Empty) ? DBNull.Value : (object)this.ReadProperty<Guid?>(ParentIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ParentId", this.ReadProperty<Guid?>(ParentIdProperty).GetValueOrDefault().Equals(Guid.Empty) ? DBNull.Value : (object)this.ReadProperty<Guid?>(ParentIdProperty)).DbType = DbType.Guid;
                     cmd.Parameters.AddWithValue("@IsSeleted", this.ReadProperty<byte>(IsSeletedProperty)).DbType = DbType.Byte;
 
                     //Hook to allow user code to proceed before data layer is invoked
