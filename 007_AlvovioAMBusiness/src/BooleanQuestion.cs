@@ -445,7 +445,7 @@ namespace Alvovio.AM.Business
         /// Removes both conditions and saves the list at once, before the base class deletes the
         /// answer.
         /// </summary>
-        public virtual void DeleteAnswer(string strAnswerText)
+        public override void DeleteAnswer(string strAnswerText)
         {
             GetTestActionMapList();
             _conditionList.Remove(_whenTrueCondition);
