@@ -76,8 +76,9 @@ namespace Alvovio.AM.Business
 
                 // The bulk copy opens its own connection from the connection string, so it is not
                 // part of any transaction held by the caller.
-                SqlBulkCopy sqlBulkCopy =
-          new SqlBulkCopy(SQLHelper.GetConnectionString());
+                using (SqlBulkCopy sqlBulkCopy =
+          new SqlBulkCopy(SQLHelper.GetConnectionString()))
+                {
                 sqlBulkCopy.DestinationTableName =
                    this.GetDestinationTableName();
 
@@ -107,6 +108,7 @@ namespace Alvovio.AM.Business
                 }
                 // This is also logged when nothing was written because the table was null.
                 Logger.Instance.Verbose("Successfully bulk inserted the asset hierarchy in SQL ");
+                }
 
             }
             catch (Exception e)
