@@ -80,6 +80,7 @@ namespace Alvovio.AM.Business
     {
       LoadProperty(IdProperty, dr.GetString("Id"));
       LoadProperty(IsOcilGroupProperty, dr.GetBoolean("IsOcilGroup"));
+      LoadProperty(OcilIdProperty, dr.GetGuid("OcilId"));
       var args = new DataPortalHookArgs(dr);
     }
 
