@@ -358,7 +358,7 @@ namespace Alvovio.AM.Business
         ValidateHelper.AuthorizeAdminOrPowerUsers();
               using (var cm = new SqlConnectionManager(SQLHelper.GetConnectionString()))
                 {
-                using (var cmd = SQLHelper.GetCommand("RAM.", cm.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteCondition", cm.Connection))
                     {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     // An all-empty Id is passed as DBNull rather than as a Guid value.
