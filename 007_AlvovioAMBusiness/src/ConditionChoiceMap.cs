@@ -77,7 +77,7 @@ namespace Alvovio.AM.Business
                     cmd.CommandType = CommandType.StoredProcedure;
                     // Guid.Empty is written as NULL, so an empty id never reaches the table as a
                     // zero guid.
-                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty).Equals(Guid.Empty) ? DBNull.Value : (Object) ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty) == null || ReadProperty(ConditionIdProperty).Equals(Guid.Empty) ? DBNull.Value : (Object) ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
                     // The cast to Object lets both branches of the conditional share one type for
                     // AddWithValue.
                     cmd.Parameters.AddWithValue("@ChoiceId", ReadProperty(ChoiceIdProperty) == null ? DBNull.Value : (Object)ReadProperty(ChoiceIdProperty)).DbType = DbType.String;
@@ -99,7 +99,7 @@ namespace Alvovio.AM.Business
                 using (var cmd = SQLHelper.GetCommand("RAM.UpdateConditionChoiceMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty).Equals(Guid.Empty) ? DBNull.Value : (Object)ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty) == null || ReadProperty(ConditionIdProperty).Equals(Guid.Empty) ? DBNull.Value : (Object)ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
                     cmd.Parameters.AddWithValue("@ChoiceId", ReadProperty(ChoiceIdProperty) == null ? DBNull.Value : (Object)ReadProperty(ChoiceIdProperty)).DbType = DbType.String;
 
                     var args = new DataPortalHookArgs(cmd);
