@@ -119,9 +119,10 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteConditionEquals", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
