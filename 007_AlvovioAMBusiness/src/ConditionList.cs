@@ -389,6 +389,8 @@ namespace Alvovio.AM.Business
         public string GetConditionResultName(byte? typeId)
         {
             string strTypeName = "";
+            if (!typeId.HasValue)
+                return strTypeName;
             switch ((ConditionResult)typeId)
             {
                 case ConditionResult.PASS: strTypeName = "PASS";
