@@ -163,9 +163,10 @@ namespace Alvovio.AM.Business
 
             using (SqlConnectionManager connectionManager = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", connectionManager.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteConditionPattern", connectionManager.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
