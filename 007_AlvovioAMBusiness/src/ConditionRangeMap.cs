@@ -175,10 +175,10 @@ namespace Alvovio.AM.Business
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@ConditionId", ReadProperty<Guid>(ConditionIdProperty)).DbType = System.Data.DbType.Guid;
-                    // Both null and Guid.Empty become DBNull. Null.Equals(Guid.Empty) is false, so
-                    // null is passed as a boxed null; Guid.Empty is sent as DBNull.
-                    cmd.Parameters.AddWithValue("@MinRangeId", ReadProperty<Guid?>(MinRangeIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MinRangeIdProperty)).DbType = System.Data.DbType.Guid;
-                    cmd.Parameters.AddWithValue("@MaxRangeId", ReadProperty<Guid?>(MaxRangeIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MaxRangeIdProperty)).DbType = System.Data.DbType.Guid;
+                    // Both null and Guid.Empty become DBNull. A null value is treated as Guid.Empty
+                    // first, so either one is sent as DBNull.
+                    cmd.Parameters.AddWithValue("@MinRangeId", (ReadProperty<Guid?>(MinRangeIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MinRangeIdProperty)).DbType = System.Data.DbType.Guid;
+                    cmd.Parameters.AddWithValue("@MaxRangeId", (ReadProperty<Guid?>(MaxRangeIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MaxRangeIdProperty)).DbType = System.Data.DbType.Guid;
                     // DBValue of an empty SmartDate is DBNull, so a blank date is stored as NULL
                     // and not as a minimum date.
                     cmd.Parameters.AddWithValue("@CreatedDate", ReadProperty<SmartDate>(CreatedDateProperty).DBValue).DbType = DbType.DateTime;
@@ -205,8 +205,8 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@ConditionId", ReadProperty<Guid>(ConditionIdProperty)).DbType = System.Data.DbType.Guid;
                     // The same Guid.Empty-to-NULL rule as on insert applies here, so an update can
                     // clear a mapped range by setting it to Guid.Empty.
-                    cmd.Parameters.AddWithValue("@MinRangeId", ReadProperty<Guid?>(MinRangeIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MinRangeIdProperty)).DbType = System.Data.DbType.Guid;
-                    cmd.Parameters.AddWithValue("@MaxRangeId", ReadProperty<Guid?>(MaxRangeIdProperty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MaxRangeIdProperty)).DbType = System.Data.DbType.Guid;
+                    cmd.Parameters.AddWithValue("@MinRangeId", (ReadProperty<Guid?>(MinRangeIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MinRangeIdProperty)).DbType = System.Data.DbType.Guid;
+                    cmd.Parameters.AddWithValue("@MaxRangeId", (ReadProperty<Guid?>(MaxRangeIdProperty) ?? System.Guid.Empty).Equals(System.Guid.Empty) ? DBNull.Value : (object)ReadProperty<Guid?>(MaxRangeIdProperty)).DbType = System.Data.DbType.Guid;
                     cmd.Parameters.AddWithValue("@CreatedDate", ReadProperty<SmartDate>(CreatedDateProperty).DBValue).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@ModifiedDate", ReadProperty<SmartDate>(ModifiedDateProperty).DBValue).DbType = DbType.DateTime;
 
