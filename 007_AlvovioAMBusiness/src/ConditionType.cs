@@ -156,7 +156,7 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteConditionType", ctx.Connection))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     // Only the Id parameter is bound for delete.
