@@ -20,6 +20,8 @@ namespace Alvovio.AM.Business
     {
         public static bool CyclicReferenceExists { get; private set; }
 
+        private bool _cyclicReferenceExists;
+
         /// <summary>
         /// Checks if the Id exists in list of ids
         /// </summary>
@@ -87,8 +89,8 @@ namespace Alvovio.AM.Business
         /// <param name="sOCILXML">The s OCIL XML.</param>
         public static bool CheckForCyclicReference(string sOCILXML)
         {
-            DataPortal.Fetch<FindOCILId>(new CyclicReferenceCriteria(sOCILXML));
-            return CyclicReferenceExists;
+            FindOCILId result = DataPortal.Fetch<FindOCILId>(new CyclicReferenceCriteria(sOCILXML));
+            return result._cyclicReferenceExists;
         }
 
         /// <summary>
@@ -188,6 +190,7 @@ namespace Alvovio.AM.Business
                 }
             }
 
+            _cyclicReferenceExists = (returnValue == -1);
             if (returnValue == -1)
             {
                 CyclicReferenceExists = true;
