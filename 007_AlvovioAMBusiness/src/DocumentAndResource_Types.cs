@@ -280,7 +280,7 @@ namespace Alvovio.AM.Business
             }
             set
             {
-                AddNewDescriptionIfNull();
+                string existingDescription = Description;
                 _docDesc.Detail = value;
             }
         }
@@ -322,7 +322,7 @@ namespace Alvovio.AM.Business
             }
             set
             {
-                AddNewNoticeIfNull();
+                string existingNotice = Notice;
                 _docNotice.Detail = value;
             }
         }
