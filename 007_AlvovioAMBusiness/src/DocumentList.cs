@@ -201,6 +201,7 @@ namespace Alvovio.AM.Business
 
         protected void DataPortal_Fetch(DocumentPageCriteria documentPageCriteria)
         {
+            ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var cm = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
                 using (SqlCommand cmd = SQLHelper.GetCommand("RAM.GetDocumentUsingPaging", cm.Connection))
