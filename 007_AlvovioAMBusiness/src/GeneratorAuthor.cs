@@ -111,10 +111,12 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                // No parameters are added, so the procedure gets no Ids for the row being removed.
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                // The procedure receives both Ids of the row being removed.
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteGeneratorAuthor", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@GeneratorId", ReadProperty(GeneratorIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@AuthorId", ReadProperty(AuthorIdProperty)).DbType = DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
