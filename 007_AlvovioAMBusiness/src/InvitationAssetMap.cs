@@ -110,9 +110,11 @@ namespace Alvovio.AM.Business
 
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteInvitationAssetMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@InvitationId", (ReadProperty(InvitationIdProperty))).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@AssetId", (ReadProperty(AssetIdProperty))).DbType = DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
