@@ -65,9 +65,13 @@ namespace Alvovio.AM.Business
 		/// <returns>A reference to the fetched <see cref="Preference"/> object.</returns>
 		public static Preference GetPreference(string userSID)
 		{
-		    // If no row matches, the object keeps its initial values and is still marked as
-		    // existing, so a later save calls update, not insert.
-		    return DataPortal.Fetch<Preference>(userSID); 
+		    // If no row matches, the object keeps the given SID and is marked as new, so a
+		    // later save calls insert, not update. The data portal marks a fetched object old,
+		    // so this is done after the fetch.
+		    Preference preference = DataPortal.Fetch<Preference>(userSID);
+		    if (preference._notStored)
+		        preference.MarkNew();
+		    return preference;
 		}
 
 		#endregion
@@ -136,6 +140,8 @@ namespace Alvovio.AM.Business
 			}
 		}
 
+		private bool _notStored;
+
 		private void Fetch(SqlCommand cmd)
 		{
 			using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
@@ -144,6 +150,11 @@ namespace Alvovio.AM.Business
 				if (dr.Read())
 				{
 					Fetch(dr);
+				}
+				else
+				{
+					LoadProperty(UserSIDProperty, cmd.Parameters["@UserSID"].Value as string);
+					_notStored = true;
 				}
 			}
 		}
