@@ -276,6 +276,7 @@ namespace Alvovio.AM.Business
         {
           cmd.CommandType = CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@InternalName", internalName).DbType = DbType.String;
+          cmd.Parameters.AddWithValue("@DocumentORAssessementID", documentORAssessementID).DbType = DbType.Guid;
           var args = new DataPortalHookArgs(cmd);
           cmd.ExecuteNonQuery();
         }
