@@ -77,8 +77,9 @@ namespace Alvovio.AM.Business
         /// </summary>
         protected void DataPortal_Fetch()
         {
-            // This parameterless fetch loads every prerequisite and does no authorization check,
-            // unlike the fetch by document or assessment id.
+            // This parameterless fetch loads every prerequisite and, like the fetch by document or
+            // assessment id, requires an administrator or power user.
+            ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
                 using (SqlCommand cmd = SQLHelper.GetCommand("RAM.GetPrerequisiteList", ctx.Connection))
