@@ -243,9 +243,9 @@ namespace Alvovio.AM.Business
                             // RemoveUsersWithoutAnyAssets stores exactly one asset per error
                             // record, the attester's first one, so index 0 is always present here.
                             messageBody += "Business Asset: " + data.AssetList[0].Name + ", User: " + data.UserName + "\n";
-                            // Dictionary.Add throws on a duplicate key. Two attesters whose first
-                            // business asset has the same name would fail here.
-                            businessAssetEmptyMap.Add(data.AssetList[0].Name, data.UserName);
+                            // Two attesters whose first business asset has the same name share
+                            // one entry, which lists both user names.
+                            businessAssetEmptyMap[data.AssetList[0].Name] = businessAssetEmptyMap.ContainsKey(data.AssetList[0].Name) ? businessAssetEmptyMap[data.AssetList[0].Name] + ", " + data.UserName : data.UserName;
                             // Remove node which is not sent
                             this.RemoveAssetNodeFromAssetTree(invitationInfo.AssetInfoList, data.AssetList[0].ID);
                         }
@@ -654,8 +654,8 @@ namespace Alvovio.AM.Business
         }
 
         /// <summary>
-        /// When this node matches, it is returned. Otherwise the method returns the direct child
-        /// whose subtree holds the match, not the deeper node itself. ChildList must be non-null.
+        /// When this node matches, it is returned. Otherwise the matching node found in a child's
+        /// subtree is returned. ChildList must be non-null.
         /// </summary>
         private AssetInfo FindSelectedNode(AssetInfo node, Guid selectedId)
         {
@@ -665,9 +665,10 @@ namespace Alvovio.AM.Business
             }
             foreach (AssetInfo childNode in node.ChildList)
             {
-                if (FindSelectedNode(childNode, selectedId) != null)
+                AssetInfo foundNode = FindSelectedNode(childNode, selectedId);
+                if (foundNode != null)
                 {
-                    return childNode;
+                    return foundNode;
                 }
             }
             return null;
@@ -734,7 +735,7 @@ namespace Alvovio.AM.Business
                 }
                 else
                 {
-                    if(equalAssetInfo.Owner == null)
+                    if(equalAssetInfo.Owner == null && assetInfoToAdd.Owner != null)
                     {
                         msg = String.Format("Asset info Owner null. Assiging Owner sid '{0}', name '{1}'", assetInfoToAdd.Owner.SID, assetInfoToAdd.Owner.DisplayName);
                         Logger.Instance.Write(LogMessageLevels.Verbose, msg);
@@ -1048,6 +1049,7 @@ namespace Alvovio.AM.Business
             {
                 AssessmentAssetTreeNode nodeJustAdded = null;
                 AssessmentAssetTreeNode selectionRootTemp = null;
+                bool selectAllChildTemp = selectAllChildOfContainer;
                 bool alreadyAdded = false;
                 if (!selectAllChildOfContainer)
                 {
@@ -1085,16 +1087,15 @@ namespace Alvovio.AM.Business
                         if the type is businessasset, selectionhierarchy stops and every children under it is displayed
                         */
                         selectionRootTemp = nodeJustAdded;
-                        // This flag stays set for later siblings in the same loop too, not only
-                        // for this node's subtree.
-                        selectAllChildOfContainer = true; // VR-764
+                        // This flag applies only to this node's subtree, not to later siblings.
+                        selectAllChildTemp = true; // VR-764
                     }
                 }
                 else
                 {
                     selectionRootTemp = selectionRoot;
                 }
-                AddAssessmentAssetTreeChildren(assetinfo, assetinfo.ChildList, selectionRootTemp, selectAllChildOfContainer);
+                AddAssessmentAssetTreeChildren(assetinfo, assetinfo.ChildList, selectionRootTemp, selectAllChildTemp);
             }
         }
 
