@@ -805,6 +805,11 @@ namespace Alvovio.AM.Business
             }
 
             Instruction instruction = Instruction;
+            if (instruction == null)
+            {
+                instruction = Instruction.NewInstruction();
+                Instruction = instruction;
+            }
             // Touching Instruction creates it on a new question; its id is copied so the steps and
             // the saved question refer to it.
             this.InstructionId = instruction.Id;
@@ -831,6 +836,12 @@ namespace Alvovio.AM.Business
             }
 
             ReferenceList refs = ReferenceList;
+            if (refs == null)
+            {
+                _referenceList = ReferenceList.NewReferenceList();
+                LoadProperty(ReferenceListProperty, _referenceList);
+                refs = _referenceList;
+            }
             Reference refer = refs.AddNew();
             // The reference is keyed by the step's id string, which links it to the step just
             // added.
