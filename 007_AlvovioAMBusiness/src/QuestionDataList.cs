@@ -18,9 +18,10 @@ namespace Alvovio.AM.Business
         public Boolean IsMoreDataAvail { get; private set; }
         public List<QuestionnaireTestActionGroupMap> TestActionQuestionnaireMap { get; private set; }
         /// <summary>
-        /// This field is static and so shared by every instance. It is set by
+        /// This field is thread-static, so each thread has its own copy. It is set by
         /// GetInvitationQuestionnaireList and read by the parser at the end of DataPortal_Fetch.
         /// </summary>
+        [ThreadStatic]
         private static InvitationQuestionnaireMapList invitationQuestionnaireMapList;
         public static QuestionDataList GetQuestionDataList(QuestionDataListCriteria criteria)
         {
@@ -119,9 +120,13 @@ namespace Alvovio.AM.Business
                 // Paging turns into a window of question positions counted across all
                 // questionnaires. For example, PageNo 3 and PageSize 10 give _pageSize 30 and
                 // _questionStartIndex 20, so the page holds questions 21 to 30. With PageSize -1
-                // both fields keep their default of 0.
+                // the window starts at 0 and covers every question.
                 _pageSize = criteria.PageNo * criteria.PageSize;
                 _questionStartIndex = (criteria.PageNo * criteria.PageSize) - criteria.PageSize;
+            }
+            else
+            {
+                _pageSize = int.MaxValue;
             }
 
             int index = 0;
