@@ -27,21 +27,12 @@ namespace Alvovio.AM.Business
     [Serializable]
     public class QuestionResultAnswerDataList : BusinessListBase<QuestionResultAnswerDataList, QuestionResultAnswerDataCSLA>
     {
-        private static System.Globalization.CultureInfo ci;
         /// <summary>
-        /// The culture is stored in a static field and is read later by the fetch, so it has to be
-        /// set before the data portal call. An empty or null name clears it.
+        /// The culture name is carried to the fetch in the criteria. An empty or null name means no
+        /// culture is used.
         /// </summary>
         public static QuestionResultAnswerDataList GetQuestionResultAnswerDataList(QuestionResultAnswerDataListCriteria criteria, string cinfo=null)
         {
-            if (string.IsNullOrEmpty(cinfo) == false)
-            {
-                ci = new System.Globalization.CultureInfo(cinfo);
-            }
-            else
-            {
-                ci = null;
-            }
             if (criteria == null)
                 throw new ArgumentException("Criteria cannot be null");
 
@@ -50,6 +41,7 @@ namespace Alvovio.AM.Business
             if (String.IsNullOrEmpty(criteria.InvitationID))
                 throw new ArgumentException("Invitation id cannot be null or empty");
 
+            criteria.CultureName = cinfo;
             return DataPortal.Fetch<QuestionResultAnswerDataList>(criteria);
         }
 
@@ -65,6 +57,12 @@ namespace Alvovio.AM.Business
                 set;
             }
             public string resultID
+            {
+                get;
+                set;
+            }
+
+            public string CultureName
             {
                 get;
                 set;
@@ -123,6 +121,7 @@ namespace Alvovio.AM.Business
             catch (Exception ex)
             {
                 Logger.Instance.Error(ex);
+                throw;
             }
         }
         /// <summary>
@@ -339,6 +338,7 @@ namespace Alvovio.AM.Business
                         RaiseListChangedEvents = false;
                         bool isCorrectValueInfoAlreadySet = false;
                         byte type = 0;
+                        System.Globalization.CultureInfo culture = string.IsNullOrEmpty(criteria.CultureName) ? null : new System.Globalization.CultureInfo(criteria.CultureName);
                         while (dr.Read())
                         {
                             // A row is used only when question, type and test action are all
@@ -373,7 +373,7 @@ namespace Alvovio.AM.Business
                                             }
                                             else if (type == (byte)Alvovio.AM.Business.QuestionType.Numeric)
                                             {
-                                                if (o.QuestionResultAnswerData.SetCorrectNumericValues(dr, ci) == false)
+                                                if (o.QuestionResultAnswerData.SetCorrectNumericValues(dr, culture) == false)
                                                 {
                                                     isCorrectValueInfoAlreadySet = false;
                                                     break;
@@ -395,7 +395,7 @@ namespace Alvovio.AM.Business
                                 // culture name, or null when no culture was given, is passed on so
                                 // numbers are parsed the same way as in the update path.
                                 if (isCorrectValueInfoAlreadySet == false)
-                                    this.Add(QuestionResultAnswerDataCSLA.GetQuestionResultAnswerData(dr, ci != null ? ci.Name : null));
+                                    this.Add(QuestionResultAnswerDataCSLA.GetQuestionResultAnswerData(dr, culture != null ? culture.Name : null));
                             }
                         }
                         RaiseListChangedEvents = bCreated;
