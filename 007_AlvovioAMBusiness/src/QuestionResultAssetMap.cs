@@ -141,7 +141,7 @@ namespace Alvovio.AM.Business
             using (var conn = new Alvovio.AM.Business.SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
 
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", conn.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteQuestionResultAssetMap", conn.Connection))
                 {
 
                     cmd.CommandType = CommandType.StoredProcedure;
