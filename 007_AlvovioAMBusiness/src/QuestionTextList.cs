@@ -129,14 +129,15 @@ namespace Alvovio.AM.Business
         #endregion
 
         /// <summary>
-        /// Adds one question text per question_text element, saves each one's variable map list
-        /// straight away, then saves this list; throws when all the texts put together are empty.
+        /// Adds one question text per question_text element, saves this list, then saves each
+        /// one's variable map list; throws when all the texts put together are empty.
         /// </summary>
         internal void Import(ImportParameter importData, XElement questionElement, string questionId)
         {
             // get the text elements from the xml
             IEnumerable<XElement> textElement  = importData.XMLDocumentHelper.GetElements(questionElement, "question_text");
             string strQuestionTextKeeper = "";
+            List<QuestionTextVariableMapList> qtvLists = new List<QuestionTextVariableMapList>();
             // for each text element create a new question text and next question text variable map list
             foreach (XElement e in textElement)
             {
@@ -170,11 +171,11 @@ namespace Alvovio.AM.Business
                     }
                 }
 
-                // save the newQTVList
-                newQTVList.Save();
+                // keep the newQTVList to save after the question texts
+                qtvLists.Add(newQTVList);
             }
-            // Thrown after the variable maps have already been saved, so those rows stay even
-            // though the question texts are not saved.
+            // Thrown before anything is saved, so neither question texts nor variable maps are
+            // stored.
             if (String.IsNullOrEmpty(strQuestionTextKeeper))
             {
                 string strErrorMessage = String.Format("Text is not found for question identifier {0}", questionId);
@@ -182,6 +183,10 @@ namespace Alvovio.AM.Business
                 throw new Exception(strErrorMessage);
             }
             this.Save();
+            foreach (QuestionTextVariableMapList qtvList in qtvLists)
+            {
+                qtvList.Save();
+            }
         }
     }
 }
