@@ -100,9 +100,11 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (SqlConnectionManager mgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", mgr.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteQuestionTextVariableMap", mgr.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@QuestionTextId", ReadProperty<Guid>(QuestionTextIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@VaiableId", ReadProperty<string>(VaiableIdProperty)).DbType = DbType.String;
                     DataPortalHookArgs args = new DataPortalHookArgs(cmd);
 
                     cmd.ExecuteNonQuery();
