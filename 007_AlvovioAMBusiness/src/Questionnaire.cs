@@ -146,10 +146,12 @@ namespace Alvovio.AM.Business
                 // a new object. It does not check IsNew.
                 if (!FieldManager.FieldExists(QuestionnaireTestActionMapListProperty))
                 {
-                    // If AddTestActionRef ran first, _qrTestActionMapList is already set and this
-                    // fetch replaces it. Any pending maps in the old instance are then no longer
-                    // saved.
-                    _qrTestActionMapList = QuestionnaireTestActionMapList.GetQuestionnaireTestActionMapList(QuestionnaireId);
+                    // If AddTestActionRef ran first, _qrTestActionMapList is already set and is
+                    // kept, so its pending maps are still saved.
+                    if (_qrTestActionMapList == null)
+                    {
+                        _qrTestActionMapList = QuestionnaireTestActionMapList.GetQuestionnaireTestActionMapList(QuestionnaireId);
+                    }
                     LoadProperty(QuestionnaireTestActionMapListProperty, _qrTestActionMapList);
                 }
                 return _qrTestActionMapList;
@@ -698,9 +700,8 @@ namespace Alvovio.AM.Business
 
         public void RemoveTestActionRef(string strId, bool isQuestionnaire)
         {
-            // Nothing to remove if no map list was ever created or assigned. The lazy getter is
-            // not triggered here.
-            if (_qrTestActionMapList == null)
+            // The lazy getter loads the stored maps if no map list was created or assigned yet.
+            if (QuestionnaireTestActionMapList == null)
             { return; }
 
             foreach (QuestionnaireTestActionMap qaMap in _qrTestActionMapList)
