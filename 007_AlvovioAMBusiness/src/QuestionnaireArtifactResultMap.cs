@@ -105,7 +105,7 @@ namespace Alvovio.AM.Business
         }
 
         /// <summary>
-        /// This procedure gets no parameters, so the row to delete is not identified from this
+        /// This procedure gets the same two Guids, so the row to delete is identified from this
         /// object.
         /// </summary>
         [RunLocal]
@@ -113,9 +113,11 @@ namespace Alvovio.AM.Business
         {
             using (SqlConnectionManager cm = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", cm.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteQuestionnaireArtifactResultMap", cm.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@QuestionnaireResultId", ReadProperty<System.Guid>(QuestionnaireResultIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ArtifactResultId", ReadProperty<System.Guid>(ArtifactResultIdProperty)).DbType = DbType.Guid;
                     DataPortalHookArgs args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
