@@ -128,7 +128,7 @@ namespace Alvovio.AM.Business
 		{
 			using (SqlConnectionManager mgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
 			{
-				using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", mgr.Connection))
+				using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteQuestionnaireResult", mgr.Connection))
 				{
 					cmd.CommandType = CommandType.StoredProcedure;
 					// An empty Id is sent as DBNull rather than as the all-zero Guid.
