@@ -208,11 +208,12 @@ namespace Alvovio.AM.Business
             // exist when the artifact results point to them.
             qnrResultList.Save();
 
+            // Runs once for the invitation, before any artifact results are imported.
+            if (qnrEltList.Count > 0)
+                ArtifactResultList.DeleteArtifactResultRelatedData(invitationGuid); //Allow to delete old data 
+
             foreach (QnrResultMapData item in qnrEltList)
             {
-                // Runs once for every questionnaire result with artifact results, and always for
-                // the same invitation.
-                ArtifactResultList.DeleteArtifactResultRelatedData(invitationGuid); //Allow to delete old data 
 
                 ArtifactResultList artifactResultList = ArtifactResultList.NewArtifactResultList();
                 //Send over the questionnaire result id as the artifact's parent parameter
