@@ -350,11 +350,11 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@CreatedBy", ReadProperty(CreatedByProperty)).DbType = DbType.String;
                     cmd.Parameters.AddWithValue("@CreationDate", ReadProperty(CreationDateProperty)).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@ModificationDate", ReadProperty(ModificationDateProperty)).DbType = DbType.DateTime;
-                    // A null ExpirationDate is passed as a null value rather than DBNull.Value,
-                    // unlike Description and Data above and below; keep this parameter in step
+                    // A null ExpirationDate is passed as DBNull.Value, like Description and Data
+                    // above and below; keep this parameter in step
                     // with the Update version when changing how nulls are sent.
-                    cmd.Parameters.AddWithValue("@ExpirationDate", ReadProperty(ExpirationDateProperty)).DbType = DbType.DateTime;
-                    cmd.Parameters.AddWithValue("@NextReviewStartDate", ReadProperty(NextReviewStartDateProperty)).DbType = DbType.DateTime;
+                    cmd.Parameters.AddWithValue("@ExpirationDate", ReadProperty(ExpirationDateProperty) == null ? DBNull.Value : (object)ReadProperty(ExpirationDateProperty)).DbType = DbType.DateTime;
+                    cmd.Parameters.AddWithValue("@NextReviewStartDate", ReadProperty(NextReviewStartDateProperty) == null ? DBNull.Value : (object)ReadProperty(NextReviewStartDateProperty)).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@IsRepeat", ReadProperty(IsRepeatProperty)).DbType = DbType.Boolean;
                     cmd.Parameters.AddWithValue("@IsCancelled", ReadProperty(IsCancelledProperty)).DbType = DbType.Boolean;
                     cmd.Parameters.AddWithValue("@Data", ReadProperty(DataProperty) == null ? DBNull.Value : (object)ReadProperty(DataProperty)).DbType = DbType.String;
@@ -387,8 +387,8 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@CreatedBy", ReadProperty(CreatedByProperty)).DbType = DbType.String;
                     cmd.Parameters.AddWithValue("@CreationDate", ReadProperty(CreationDateProperty)).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@ModificationDate", ReadProperty(ModificationDateProperty)).DbType = DbType.DateTime;
-                    cmd.Parameters.AddWithValue("@ExpirationDate", ReadProperty(ExpirationDateProperty)).DbType = DbType.DateTime;
-                    cmd.Parameters.AddWithValue("@NextReviewStartDate", ReadProperty(NextReviewStartDateProperty)).DbType = DbType.DateTime;
+                    cmd.Parameters.AddWithValue("@ExpirationDate", ReadProperty(ExpirationDateProperty) == null ? DBNull.Value : (object)ReadProperty(ExpirationDateProperty)).DbType = DbType.DateTime;
+                    cmd.Parameters.AddWithValue("@NextReviewStartDate", ReadProperty(NextReviewStartDateProperty) == null ? DBNull.Value : (object)ReadProperty(NextReviewStartDateProperty)).DbType = DbType.DateTime;
                     cmd.Parameters.AddWithValue("@IsRepeat", ReadProperty(IsRepeatProperty)).DbType = DbType.Boolean;
                     cmd.Parameters.AddWithValue("@IsCancelled", ReadProperty(IsCancelledProperty)).DbType = DbType.Boolean;
                     cmd.Parameters.AddWithValue("@Data", ReadProperty(DataProperty) == null ? DBNull.Value : (object)ReadProperty(DataProperty)).DbType = DbType.String;
