@@ -181,9 +181,13 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteReference", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = DbType.String;
+                    cmd.Parameters.AddWithValue("@Value", ReadProperty(ValueProperty)).DbType = DbType.String;
+                    cmd.Parameters.AddWithValue("@HRef", ReadProperty(HRefProperty)).DbType = DbType.String;
+                    cmd.Parameters.AddWithValue("@Lang", (ReadProperty(LangProperty) != null) ? (object)ReadProperty(LangProperty) : (object)DBNull.Value).DbType = DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
