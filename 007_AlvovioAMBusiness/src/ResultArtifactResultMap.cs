@@ -138,9 +138,11 @@ namespace Alvovio.AM.Business
         {
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteResultArtifactResultMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ResultId", ReadProperty(ResultIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ArtifactResultId", ReadProperty(ArtifactResultIdProperty)).DbType = DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
