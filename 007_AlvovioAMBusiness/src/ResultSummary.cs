@@ -113,7 +113,7 @@ namespace Alvovio.AM.Business
             TotalQuestionCount = dr.GetInt32("TotalQuestionCount");
             ScoringQuestionCount = dr.GetInt32("ScoringQuestionCount");
             CorrectAnswerCount = dr.GetInt32("CorrectAnswerCount");
-            Score = !dr.IsDBNull("Status") ? (double?)dr.GetValue("Score") : 0d;
+            Score = !dr.IsDBNull("Score") ? (double?)dr.GetValue("Score") : 0d;
             Status = dr.GetInt32("Status");
             Result = !dr.IsDBNull("Result") ? dr.GetString("Result") : default(String);
 
