@@ -128,6 +128,8 @@ namespace Alvovio.AM.Business
         [RunLocal()]
         private void Child_DeleteSelf()
         {
+            ValidateHelper.AuthorizeQuestionnaireResultUsers(ReadProperty(ResultIdProperty));
+
             using (var configmgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
                 using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", configmgr.Connection))
