@@ -289,9 +289,10 @@ namespace Alvovio.AM.Business
             
             using (SqlConnectionManager cm = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", cm.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteStep", cm.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@Id", this.ReadProperty(IdProperty)).DbType = DbType.Guid;
                     
                     DataPortalHookArgs args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
