@@ -218,7 +218,7 @@ namespace Alvovio.AM.Business
         {
             using (SqlConnectionManager mgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", mgr.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteSystemTarget", mgr.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     // An empty Guid is sent as NULL instead of as the all-zero value.
