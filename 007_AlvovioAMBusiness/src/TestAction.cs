@@ -248,6 +248,7 @@ namespace Alvovio.AM.Business
                     command.ExecuteNonQuery();
                 }
             }
+            SaveProperties();
         }
 
         /// <summary>
@@ -283,7 +284,7 @@ namespace Alvovio.AM.Business
                     command.ExecuteNonQuery();
                 }
             }
-            // Conditions and maps are saved only on insert, not in Child_Update.
+            // Conditions and maps are saved after the action row, on insert and in Child_Update.
             SaveProperties();
         }
         #endregion
