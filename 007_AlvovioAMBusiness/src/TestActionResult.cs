@@ -186,7 +186,7 @@ namespace Alvovio.AM.Business
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
 
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteTestActionResult", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
 
