@@ -252,11 +252,11 @@ namespace Alvovio.AM.Business
             // to a stored test action result Id.
             testActionResultList.Save();
             ArtifactResultList artifactResultList;
+            //if re-import, delete all related db records
+            if (taResultMapList.Count > 0)
+                ArtifactResultList.DeleteArtifactResultRelatedData(invitationGuid);
             foreach (TAResultMapData taResultMap in taResultMapList)
             {
-                //if re-import, delete all related db records
-                ArtifactResultList.DeleteArtifactResultRelatedData(invitationGuid);
-
                 artifactResultList = ArtifactResultList.NewArtifactResultList();
                 // The test action result Id is passed as a string, matching what
                 // ArtifactResultList.Import takes.
