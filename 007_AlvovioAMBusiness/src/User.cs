@@ -174,9 +174,8 @@ namespace Alvovio.AM.Business
                     cmd.Parameters.AddWithValue("@Id", ReadProperty<System.Guid>(IdProperty)).DbType = System.Data.DbType.Guid;
                     cmd.Parameters.AddWithValue("@Name", (ReadProperty<string>(NameProperty) == null ? DBNull.Value : (object)ReadProperty<string>(NameProperty))).DbType = System.Data.DbType.String;
                     cmd.Parameters.AddWithValue("@Revision", (ReadProperty<Nullable<int>>(RevisionProperty) == null ? DBNull.Value : (object)ReadProperty<Nullable<int>>(RevisionProperty).Value)).DbType = System.Data.DbType.Int32;
-                    // A null UserGUID is not equal to Guid.Empty, so it is passed as a null
-                    // object, which ADO.NET leaves without a value instead of sending DBNull.
-                    cmd.Parameters.AddWithValue("@UserGUID", ReadProperty<Nullable<System.Guid>>(UserGUIDProperty).Equals(Guid.Empty) ? DBNull.Value : (object)ReadProperty<System.Guid?>(UserGUIDProperty)).DbType = System.Data.DbType.Guid;
+                    // A null or Guid.Empty UserGUID is sent as DBNull.
+                    cmd.Parameters.AddWithValue("@UserGUID", !ReadProperty<Nullable<System.Guid>>(UserGUIDProperty).Equals(Guid.Empty) && ReadProperty<Nullable<System.Guid>>(UserGUIDProperty).HasValue ? (object)ReadProperty<System.Guid?>(UserGUIDProperty) : DBNull.Value).DbType = System.Data.DbType.Guid;
 
 					DataPortalHookArgs args = new DataPortalHookArgs(cmd);
 					cmd.ExecuteNonQuery();
