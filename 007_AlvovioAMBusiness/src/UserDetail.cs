@@ -130,16 +130,17 @@ namespace Alvovio.AM.Business
 		}
 
 		/// <summary>
-		/// No parameters are added, so the procedure call cannot tell which row is meant.
+		/// The Id is passed so the procedure call can tell which row is meant.
 		/// </summary>
 		private void Child_DeleteSelf()
 		{
 		
 			using (var connectionManager = new SqlConnectionManager(SQLHelper.GetConnectionString()))
 			{
-				using (var cmd = SQLHelper.GetCommand("RAM.", connectionManager.Connection))
+				using (var cmd = SQLHelper.GetCommand("RAM.DeleteUserDetail", connectionManager.Connection))
 				{
 					cmd.CommandType = System.Data.CommandType.StoredProcedure;
+					cmd.Parameters.AddWithValue("@Id", ReadProperty<System.Guid>(IdProperty)).DbType = System.Data.DbType.Guid;
 					DataPortalHookArgs args = new DataPortalHookArgs(cmd);
 					cmd.ExecuteNonQuery();
 				}
