@@ -111,7 +111,7 @@ namespace Alvovio.AM.Business
         public DateTime? CreatedDate
         {
             get { return GetProperty(CreatedDateProperty); }
-            set { GetProperty(CreatedDateProperty, value); }
+            set { SetProperty(CreatedDateProperty, value); }
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace Alvovio.AM.Business
         public DateTime? LastAccessedDate
         {
             get { return GetProperty(LastAccessedDateProperty); }
-            set { GetProperty(LastAccessedDateProperty, value); }
+            set { SetProperty(LastAccessedDateProperty, value); }
         }
 
         public static readonly PropertyInfo<DateTime?> DueDateProperty = RegisterProperty<DateTime?>(p => p.DueDate, "Due Date");
