@@ -70,8 +70,8 @@ namespace Alvovio.AM.Business
         /// <param name="criteria">The criteria with the user SID, list type, sort column, page size, status and page number.</param>
         protected void DataPortal_Fetch(QuestionnarireListCriteria criteria)
         {
-            // Every failure, including a database error, is logged and swallowed, so the caller
-            // gets an empty or partly filled list rather than an exception.
+            // Every failure, including a database error, is logged and then passed on to the
+            // caller as an exception.
             try
             {
                 string columnList = "*";
@@ -91,6 +91,7 @@ namespace Alvovio.AM.Business
             catch (Exception e1)
             {
                 Logger.Instance.Error(e1);
+                throw;
             }
         }
         /// <summary>
