@@ -74,14 +74,14 @@ namespace Alvovio.AM.Business.Utils
         }
 
         /// <summary>
-        /// Throws ArgumentNullException on a null xml string; the text is re-encoded as UTF-8
-        /// before it is deserialized.
+        /// Throws ArgumentNullException on a null xml string; the text is read as characters
+        /// when it is deserialized.
         /// </summary>
         public static T DeserializeFromXML<T>(string xml)
         {
             T info;
             XmlSerializer serializer = new XmlSerializer(typeof(T));
-            using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml.ToCharArray())))
+            using (StringReader stream = new StringReader(xml))
             {
                 info = (T)serializer.Deserialize(stream);
             }
