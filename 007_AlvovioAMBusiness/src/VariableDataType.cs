@@ -157,7 +157,7 @@ namespace Alvovio.AM.Business
             {
                 // Child_DeleteSelf runs this command with the Id below, so removing a saved item
                 // from the list and saving reaches it.
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteVariableDataType", ctx.Connection))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = System.Data.DbType.Byte;
