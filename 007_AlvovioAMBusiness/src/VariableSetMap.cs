@@ -131,10 +131,11 @@ namespace Alvovio.AM.Business
 			ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                // The Id is not passed to this procedure, so it has no key for the row.
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                // The Id is passed to this procedure as the key for the row.
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteVariableSetMap", ctx.Connection))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = System.Data.DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }
