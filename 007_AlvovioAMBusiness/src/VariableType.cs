@@ -153,7 +153,7 @@ namespace Alvovio.AM.Business
 			ValidateHelper.AuthorizeAdminOrPowerUsers();
 			using (var conMgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
 			{
-				using (var cmd = SQLHelper.GetCommand("RAM.", conMgr.Connection))
+				using (var cmd = SQLHelper.GetCommand("RAM.DeleteVariableType", conMgr.Connection))
 				{
 					cmd.CommandType = CommandType.StoredProcedure;
 						
