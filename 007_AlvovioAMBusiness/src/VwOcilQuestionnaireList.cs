@@ -33,6 +33,7 @@ namespace Alvovio.AM.Business
             catch (Exception ex)
             {
                 Logger.Instance.Error(ex);
+                throw;
             }
         }
 
