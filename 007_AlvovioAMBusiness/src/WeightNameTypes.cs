@@ -155,7 +155,7 @@ namespace Alvovio.AM.Business
 
             using (var _ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand(@"RAM.", _ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand(@"RAM.DeleteWeightName", _ctx.Connection))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = DbType.Int16;
