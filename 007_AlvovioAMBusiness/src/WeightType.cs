@@ -134,7 +134,7 @@ namespace Alvovio.AM.Business
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
 
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteWeightType", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = DbType.Byte;
