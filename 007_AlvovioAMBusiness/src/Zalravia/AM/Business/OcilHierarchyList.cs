@@ -224,10 +224,12 @@ namespace Zalravia.AM.Business
             // restored.
             var saveAction = RaiseListChangedEvents;
             RaiseListChangedEvents = false;
+            IsReadOnly = false;
             while (dr.Read())
             {
                 Add(OcilHierarchy.GetOcilHierarchy(dr));
             }
+            IsReadOnly = true;
             RaiseListChangedEvents = saveAction;
         }
 
