@@ -1041,9 +1041,9 @@ namespace Alvovio.AM.Business
             LoadProperty<bool>(CanDelegateProperty, !dr.IsDBNull("CanDelegate") ? dr.GetBoolean("CanDelegate") : false);
             LoadProperty(AssessmentIdProperty, (Guid?)dr.GetValue("AssessmentId"));
             LoadProperty<Guid?>(WorkflowDetailIdProperty, (Guid?)(dr.GetValue("WorkflowDetailId")));
-            // GetInt32 turns NULL into 0, so ReminderDaysBeforeDueDate is never null after a
-            // fetch, even though the property is nullable.
-            LoadProperty<int?>(ReminderDaysBeforeDueDateProperty, dr.GetInt32("ReminderDaysBeforeDueDate"));
+            // A NULL column loads as null, so ReminderDaysBeforeDueDate keeps "no reminder"
+            // distinct from zero days.
+            LoadProperty<int?>(ReminderDaysBeforeDueDateProperty, !dr.IsDBNull("ReminderDaysBeforeDueDate") ? dr.GetInt32("ReminderDaysBeforeDueDate") : (int?)null);
             LoadProperty<bool>(IsDelegatedProperty, !dr.IsDBNull("IsDelegated") ? dr.GetBoolean("IsDelegated") : false);
             LoadProperty<string>(EmailTemplateNameProperty, !dr.IsDBNull("EmailTemplateName") ? dr.GetString("EmailTemplateName") : null);
             LoadProperty<Guid?>(SentByProperty, (Guid?)dr.GetValue("SentBy"));
