@@ -40,14 +40,14 @@ namespace AM.Activities
 
                     // Also backs up the default location when the install folder differs. The
                     // comparison is ordinal and case-sensitive, so a path differing only in case
-                    // is copied twice. Overwrite is on, so default files replace any of the same
-                    // name.
+                    // is copied twice. Files already backed up from the install folder are kept;
+                    // only default files missing from the backup are added.
                     if (String.Compare(LagacyRepositoryPath, repositoryBackupPathDefault) != 0)
                     {      // Copy also from the Default Repository path i.e  c:\Program Files\Alvovio\Response Assessment module Server\Repository
                         Log.Verbose("backing up default repository directory from {0} to {1}", repositoryBackupPathDefault, repositoryPath);                    
                         if (Directory.Exists(repositoryBackupPathDefault))
                         {
-                            FileSystem.CopyDirectory(repositoryBackupPathDefault, repositoryPath, true);
+                            CopyMissingFiles(repositoryBackupPathDefault, repositoryPath);
                         }
                     }                    
                 }
@@ -72,6 +72,23 @@ namespace AM.Activities
             }
 
             return iResult;
+        }
+
+        private static void CopyMissingFiles(string sourceDir, string targetDir)
+        {
+            Directory.CreateDirectory(targetDir);
+            foreach (string dir in Directory.GetDirectories(sourceDir, "*", System.IO.SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.Combine(targetDir, dir.Substring(sourceDir.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)));
+            }
+            foreach (string file in Directory.GetFiles(sourceDir, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(targetDir, file.Substring(sourceDir.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+                if (!File.Exists(target))
+                {
+                    File.Copy(file, target);
+                }
+            }
         }
     }
 }
