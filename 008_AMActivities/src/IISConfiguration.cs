@@ -133,7 +133,7 @@ namespace AM.Activities
             // Only major versions 6 and 7 are handled; any other version, including 0 when IIS is
             // not found, changes nothing.
             if (Instance.IISMajorVersion == IISMajorVersion6)
-                ConfigureBitnessForIIS6AppPool(appPoolName, false);
+                ConfigureBitnessForIIS6AppPool(appPoolName, true);
             else if (Instance.IISMajorVersion == IISMajorVersion7)
                 ConfigureBitnessForIIS7AppPool(appPoolName, true);
             return;
