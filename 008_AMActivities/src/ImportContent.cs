@@ -83,8 +83,8 @@ namespace AM.Activities
                         ImportContentXML objImportContentXML = InitializeImportContentXML(property.Value);
                         if (null != objImportContentXML)
                         {
-                            // A missing file is logged and added to the failure message but does
-                            // not set returnFalse, so on its own it leaves the result at Success.
+                            // A missing file is logged, added to the failure message and sets
+                            // returnFalse, so the activity ends as Failure.
                             if (File.Exists(objImportContentXML.XmlFile))
                             {
                                 try
@@ -136,6 +136,7 @@ namespace AM.Activities
                                 this.FailureMessage = errorMessage.ToString();
 
                                 Log.Message(fileNotFoundMessage);
+                                returnFalse = true;
                             }
                         }
                         else

@@ -162,10 +162,10 @@ namespace RAM.Tests
         }
 
         [Fact]
-        public void ImportContentSkipsAMissingFile()
+        public void ImportContentFailsOnAMissingFile()
         {
             var run = Activity("AM.Activities.ImportContent", "<xml name='CSI.AM.ImportContent'><Content File='" + Path_("missing.xmlq") + "' ConnectionString='Data Source=127.0.0.1,1'/></xml>");
-            Assert.Contains("Result: Success", run.Output);
+            Assert.Contains("Result: Failure", run.Output);
         }
 
         [Fact]
