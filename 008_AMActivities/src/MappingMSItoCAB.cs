@@ -248,7 +248,7 @@ namespace AM.Activities
                                                     // ".xml", e.g. "Policy.xml" gives "Policy". Names
                                                     // starting with "targettype" in any case are
                                                     // skipped.
-                                                    int index2 = f.Name.IndexOf(".xml");
+                                                    int index2 = f.Name.IndexOf(".xml", StringComparison.OrdinalIgnoreCase);
                                                     string xmlName = f.Name.Remove(index2);
                                                     
                                                     if (xmlName.ToLower().StartsWith("targettype"))
@@ -316,7 +316,7 @@ namespace AM.Activities
                                     {
                                         foreach (FileInfo f in dir.GetFiles("*.xml", SearchOption.AllDirectories))
                                         {
-                                            int index2 = f.Name.IndexOf(".xml");
+                                            int index2 = f.Name.IndexOf(".xml", StringComparison.OrdinalIgnoreCase);
                                             string xmlName = f.Name.Remove(index2);
 
                                             if (xmlName.ToLower().StartsWith("targettype"))
