@@ -92,10 +92,10 @@ namespace AM.Activities
                         XmlSerializer _xmlSerializer = new XmlSerializer(typeof(DBParamsXML));
                         DBParamsXML xmlDBParams = (DBParamsXML)_xmlSerializer.Deserialize(reader);
 
-                        // The values read are only logged here; the bag keeps the empty defaults
-                        // seeded above.
+                        // The values read are logged here and then stored in the bag over the
+                        // empty defaults seeded above.
                         Log.Verbose("AuthenticationType: {0}", xmlDBParams.AuthenticationType);
-                        Log.Verbose("ConnectionString: {0}", xmlDBParams.ConnectionString);
+                        Log.Verbose("ConnectionString: {0}", string.IsNullOrEmpty(xmlDBParams.ConnectionString) ? string.Empty : "********");
                         Log.Verbose("DatabaseName: {0}", xmlDBParams.DatabaseName);
                         // The password is masked in the log; an empty password logs as empty so
                         // its absence stays visible.
@@ -104,6 +104,15 @@ namespace AM.Activities
                         Log.Verbose("UserAccount: {0}", xmlDBParams.UserAccount);
                         Log.Verbose("UseExistingDatabase: {0}", xmlDBParams.UseExistingDatabase);
                         Log.Verbose("UseSSL: {0}", xmlDBParams.UseSSL);
+
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.AuthenticationType] = Convert.ToString(xmlDBParams.AuthenticationType);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.ConnectionString] = Convert.ToString(xmlDBParams.ConnectionString);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.DatabaseName] = Convert.ToString(xmlDBParams.DatabaseName);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.Password] = Convert.ToString(xmlDBParams.Password);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.Server] = Convert.ToString(xmlDBParams.Server);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.UserAccount] = Convert.ToString(xmlDBParams.UserAccount);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.UseExistingDatabase] = Convert.ToString(xmlDBParams.UseExistingDatabase);
+                        PropertyBag.Instance.Properties[_databaseParameters.PropertyKeys.UseSSL] = Convert.ToString(xmlDBParams.UseSSL);
                     }
                 }
                 catch (Exception ex)

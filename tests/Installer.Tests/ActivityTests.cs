@@ -104,12 +104,12 @@ namespace RAM.Tests
         }
 
         [Fact]
-        public void SetDatabaseParametersPropertiesRefusesASetupThatHasThemAlready()
+        public void SetDatabaseParametersPropertiesStoresTheControlFileValuesOnce()
         {
             const string parameters = "<xml name='CSI.CSM.AM.DBParams'><DBParams Server='SQLBOX' DatabaseName='RAM' AuthenticationType='WindowsAuthentication' UseSSL='False'/></xml>";
             var run = Activity("AM.Activities.SetDatabaseParametersProperties", parameters);
             Assert.Contains("Result: Success", run.Output);
-            Assert.Contains("DatabaseName: RAM", run.Output);
+            Assert.Contains("Changed: bag CSI.AM.DBParams.DatabaseName: RAM", run.Output);
 
             var again = Activity("AM.Activities.SetDatabaseParametersProperties", parameters + "<bag>" + Bag("CSI.AM.DBParams.Server", "SQLBOX") + "</bag>");
             Assert.Contains("Result: Failure", again.Output);
