@@ -36,7 +36,7 @@ namespace RAMInstallCommon
             // Windows integrated security is always used, so the drop runs as the current process
             // identity.
             string ConStr_RAMDB = 
-                String.Format("Data Source={0};Initial Catalog={1};Integrated Security=True;", szDatasource, ramDBName);
+                String.Format("Data Source={0};Initial Catalog=master;Integrated Security=True;", szDatasource);
 
             Console.WriteLine("coonection string=" + ConStr_RAMDB);
 
@@ -53,9 +53,10 @@ namespace RAMInstallCommon
                     SQLHelper.OpenSQLConnection(conn, 1, 10);
 
                     // Execute the query
-                    using (SqlCommand aCommand = new SqlCommand("DROP DATABASE RAM_DB", conn))
+                    using (SqlCommand aCommand = new SqlCommand("DECLARE @sql nvarchar(max) = N'DROP DATABASE ' + QUOTENAME(@name); EXEC sp_executesql @sql", conn))
                     {
                         aCommand.CommandType = CommandType.Text;
+                        aCommand.Parameters.AddWithValue("@name", ramDBName);
                         SQLHelper.ExecuteNonQuery(aCommand);
                     }
 
@@ -220,8 +221,8 @@ namespace RAMInstallCommon
         /// </summary>
         private static void ForecRemoveFolder(string szFolderName)
         {
-            // The folder name is placed unescaped inside single quotes in the WMI object path.
-            string path = string.Format("win32_Directory.Name='{0}'", szFolderName);
+            // The folder name is placed inside single quotes in the WMI object path, with backslashes doubled.
+            string path = string.Format("win32_Directory.Name='{0}'", szFolderName.Replace("\\", "\\\\"));
 
             using (ManagementObject dir = new ManagementObject(path))
             {
