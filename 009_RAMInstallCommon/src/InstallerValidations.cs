@@ -315,7 +315,17 @@ namespace RAMInstallCommon
                         if (string.IsNullOrEmpty(targetpath))
                             targetpath = temp.TrimEnd(nameseptrim) + "\\";
                         else
-                            targetpath = Path.Combine(targetpath, temp.TrimEnd(nameseptrim));
+                        {
+                            try
+                            {
+                                targetpath = Path.Combine(targetpath, temp.TrimEnd(nameseptrim));
+                            }
+                            catch (ArgumentException)
+                            {
+                                System.Windows.Forms.MessageBox.Show(rm.GetString("TargetDirectoryInvalidCharsMsg"), strMsgTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                return false;
+                            }
+                        }
                     
                     
                 }
