@@ -343,7 +343,7 @@ namespace RAMServices.Client
                 return _token;
             }
             // The token is propagated with the same per-channel swallow as Identity. The
-            // multimedia and delegation channels are not updated here.
+            // multimedia channel is not updated here.
             set
             {
                 _token = value;
@@ -386,6 +386,11 @@ namespace RAMServices.Client
                 try
                 {
                     if (_purgeservice != null) _purgeservice.Token = value;
+                }
+                catch { }
+                try
+                {
+                    if (_delegationInvitatoinservice != null) _delegationInvitatoinservice.Token = value;
                 }
                 catch { }
             }
@@ -694,11 +699,11 @@ namespace RAMServices.Client
         {
             get
             {
-                // This channel is never pinged or replaced once it exists, so a faulted channel
-                // stays cached. No token is requested for it, and Token and Identity updates skip
-                // it.
-                if (_multimediafilemgrservice == null)
+                // This channel is never pinged, and it is replaced only once it has faulted. No
+                // token is requested for it, and Token and Identity updates skip it.
+                if (_multimediafilemgrservice == null || ((ICommunicationObject)_multimediafilemgrservice).State == CommunicationState.Faulted)
                 {
+                    if (_multimediafilemgrservice != null) ((ICommunicationObject)_multimediafilemgrservice).Abort();
                     string url = string.Format("net.tcp://{0}:{1}/MultimediaFileManager", Host, Port);
                     NetTcpBinding binding = GetBinding();
                     string serverSPN = ConfigurationSettings.AppSettings.Get("ServerSPN");
