@@ -223,7 +223,7 @@ namespace Alvovio.AM.Business
 
             using (var mgr = ConnectionManager<SqlConnection>.GetManager("RAMDBConnection"))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", mgr.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteConfiguration", mgr.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     // An empty Guid is sent as database null rather than as the all-zero value.

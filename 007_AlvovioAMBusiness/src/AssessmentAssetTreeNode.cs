@@ -232,9 +232,12 @@ namespace Alvovio.AM.Business
             using (SqlConnectionManager connMgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
 
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", connMgr.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteAssessmentAssetTreeNode", connMgr.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@AssessmentId", this.ReadProperty<Guid>(AssessmentIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@AssetId", this.ReadProperty<Guid>(AssetIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ParentId", this.ReadProperty<Guid?>(ParentIdProperty).GetValueOrDefault().Equals(Guid.Empty) ? DBNull.Value : (object)this.ReadProperty<Guid?>(ParentIdProperty)).DbType = DbType.Guid;
 
                     //Hook to allow user code to proceed before data layer is invoked
                     DataPortalHookArgs args = new DataPortalHookArgs(cmd);

@@ -113,9 +113,11 @@ namespace Alvovio.AM.Business
         {
             using (SqlConnectionManager mgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", mgr.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteAssetToArtifactMap", mgr.Connection))
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@AssetId", ReadProperty(AssetIdProperty)).DbType = System.Data.DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ArtifactResultId", ReadProperty(ArtifactResultIdProperty)).DbType = System.Data.DbType.Guid;
                     DataPortalHookArgs args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
 

@@ -316,7 +316,7 @@ namespace Alvovio.AM.Business
         /// Deletes the answer.
         /// </summary>
         /// <param name="strAnswerText">The string answer text.</param>
-        public virtual void DeleteAnswer(string strAnswerText)
+        public override void DeleteAnswer(string strAnswerText)
         {
             // The choice leaves the group link list only when this instance created that list. It
             // leaves ChoiceList by text either way.

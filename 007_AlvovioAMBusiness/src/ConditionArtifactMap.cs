@@ -158,9 +158,11 @@ namespace Alvovio.AM.Business
         {
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteConditionArtifactMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ArtifactId", ReadProperty(ArtifactIdProperty)).DbType = DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }

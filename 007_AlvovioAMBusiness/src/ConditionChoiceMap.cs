@@ -113,9 +113,11 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteConditionChoiceMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty(ConditionIdProperty) == null || ReadProperty(ConditionIdProperty).Equals(Guid.Empty) ? DBNull.Value : (Object)ReadProperty(ConditionIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@ChoiceId", ReadProperty(ChoiceIdProperty) == null ? DBNull.Value : (Object)ReadProperty(ChoiceIdProperty)).DbType = DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }

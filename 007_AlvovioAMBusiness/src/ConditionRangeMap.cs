@@ -223,10 +223,10 @@ namespace Alvovio.AM.Business
         {
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteConditionRangeMap", ctx.Connection))
                 {
-                    // No parameters are added before this command runs.
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ConditionId", ReadProperty<Guid>(ConditionIdProperty)).DbType = System.Data.DbType.Guid;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }

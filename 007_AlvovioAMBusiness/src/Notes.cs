@@ -199,9 +199,10 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (var cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (var cmd = SQLHelper.GetCommand("RAM.DeleteNotes", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@Id", ReadProperty(IdProperty)).DbType = DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }

@@ -194,9 +194,11 @@ namespace Alvovio.AM.Business
             ValidateHelper.AuthorizeAdminOrPowerUsers();
             using (var ctx = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", ctx.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteQuestionVariableMap", ctx.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@QuestionId", ReadProperty(QuestionIdProperty)).DbType = DbType.String;
+                    cmd.Parameters.AddWithValue("@VariableId", ReadProperty(VariableIdProperty)).DbType = DbType.String;
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
                 }

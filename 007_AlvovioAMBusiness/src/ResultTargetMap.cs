@@ -132,9 +132,12 @@ namespace Alvovio.AM.Business
 
             using (var configmgr = new SqlConnectionManager(SQLHelper.GetConnectionString()))
             {
-                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.", configmgr.Connection))
+                using (SqlCommand cmd = SQLHelper.GetCommand("RAM.DeleteResultTargetMap", configmgr.Connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@ResultId", ReadProperty(ResultIdProperty)).DbType = DbType.Guid;
+                    cmd.Parameters.AddWithValue("@TargetType", ReadProperty(TargetTypeProperty)).DbType = DbType.Byte;
+                    cmd.Parameters.AddWithValue("@TargetId", ReadProperty(TargetIdProperty)).DbType = DbType.String;
 
                     var args = new DataPortalHookArgs(cmd);
                     cmd.ExecuteNonQuery();
