@@ -124,12 +124,11 @@ namespace Alvovio.AM.Business
 
                     if (invitationInfo.AssetInfoList != null && invitationInfo.AssetInfoList.Count > 0)
                     {
-                        //VR-728 : START : Resetting the assessment asset tree for "all individual assets" case
+                        // Resetting the assessment asset tree for "all individual assets" case
                         if (AssetSelectionMode.PAOnly == invitationInfo.AssetSelectionMode)
                         {
                             _assessmentassettree = AssessmentAssetTree.GetAssessmentAssetTreeWithoutIndividualAssets(AssessmentId);
                         }
-                        //VR-728 : END
                         SendInvitations(invitationInfo);
                     }
                 }
@@ -1017,7 +1016,7 @@ namespace Alvovio.AM.Business
                         assessmentAssetTreeNode = nodeForProces;
                     }
                 }
-                else // VR-764
+                else
                 {
                     nodeForProces = _assessmentassettree.GetNodeForAsessment(AssessmentId, assetInfo.ID, Guid.Empty);
                     if (nodeForProces != null && nodeForProces.IsSeleted == 1)
@@ -1088,7 +1087,7 @@ namespace Alvovio.AM.Business
                         */
                         selectionRootTemp = nodeJustAdded;
                         // This flag applies only to this node's subtree, not to later siblings.
-                        selectAllChildTemp = true; // VR-764
+                        selectAllChildTemp = true;
                     }
                 }
                 else
