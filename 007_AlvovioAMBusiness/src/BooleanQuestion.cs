@@ -184,7 +184,7 @@ namespace Alvovio.AM.Business
             Condition con = getAnswerTextCondition(strAnswerText);
             if (con != null)
             {
-                return (ConditionResult)con.ResultId.Value;
+                return (ConditionResult)(con.ResultId ?? (byte)ConditionResult.FAIL);
             }
             Logger.Instance.Write(LogMessageLevels.Info, "Invalid answer text '{0}' for Boolean question. Returning Default as 'FAIL'.", strAnswerText);
             return ConditionResult.FAIL;

@@ -128,7 +128,7 @@ namespace Alvovio.AM.Business
           Logger.Instance.Write(LogMessageLevels.Warning, "Condition not exist for chocie id '{0}'. Returing FAIL", new object[] { Id });
           return ConditionResult.FAIL;
         }
-        return (ConditionResult)_whenChoiceCondition.ResultId.Value;
+        return (ConditionResult)(_whenChoiceCondition.ResultId ?? (byte)ConditionResult.FAIL);
       }
       set
       {

@@ -2211,7 +2211,7 @@ namespace Alvovio.AM.Business
 
             if (IsPredefined)
             {
-                this.Document.IsPredefined = 1;
+                document.IsPredefined = 1;
             }
 
             //Import Document
@@ -2813,7 +2813,7 @@ namespace Alvovio.AM.Business
                                 writer.WriteEndElement();
 
                                 ConditionArtifactMapList conditionArtifactList = ConditionArtifactMapList.GetConditionArtifactMapList(condition.Id);
-                                if (conditionArtifactList.Count > 100000)
+                                if (conditionArtifactList.Count > 0)
                                 {
                                     writer.WriteStartElement("artifact_refs");
                                     foreach (var artifactRef in conditionArtifactList)

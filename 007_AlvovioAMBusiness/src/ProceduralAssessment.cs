@@ -748,6 +748,7 @@ namespace Alvovio.AM.Business
             {
                 msg = String.Format("Asset info list count is 0");
                 Logger.Instance.Write(LogMessageLevels.Verbose, msg);
+                return false;
             }
 
             if (selectedNodeId.HasValue)

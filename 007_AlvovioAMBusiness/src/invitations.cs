@@ -288,14 +288,14 @@ namespace Alvovio.AM.Business
                 if (_user != null)
                     return _user;
 
-                // Both branches create a new users object; a fetched invitation does not load its
-                // user here, and the object gets its data only from code that assigns it.
+                // A new invitation without a recipient gets a new users object; otherwise the
+                // user named by UserGUID is fetched.
                 if (!FieldManager.FieldExists(UserProperty))
                 {
-                    if (this.IsNew)
+                    if (this.IsNew && ReadProperty(UserGUIDProperty) == Guid.Empty)
                         _user = users.Newusers();
                     else
-                        _user = users.Newusers();
+                        _user = users.Getusers(ReadProperty(UserGUIDProperty));
 
                     LoadProperty(UserProperty, _user);
                 }

@@ -114,13 +114,12 @@ namespace AM.Activities
                             }
                             else
                             {
-                                // A missing file is logged and added to the message but does not
-                                // set isError, so it alone does not fail the activity.
                                 string logMessage = string.Format("sql script file doesn't exist. File: {0}", sqlScript.SQLScript);
                                 errorMessage.Append(logMessage);
                                 errorMessage.AppendLine();
                                 FailureMessage = errorMessage.ToString();
                                 Log.Message(logMessage);
+                                isError = true;
                             }
                         }
                         else
@@ -444,6 +443,7 @@ namespace AM.Activities
                                 errorMessage.AppendLine();
                                 FailureMessage = errorMessage.ToString();
                                 Log.Message(logMessage);
+                                isError = true;
                             }
                         }
                         else

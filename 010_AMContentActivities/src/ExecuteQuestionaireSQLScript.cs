@@ -25,7 +25,7 @@ namespace AM.Content.Activities
 
         /// <summary>
         /// Runs every setup entry in order and keeps going after a failed one, so later scripts
-        /// still run; the result is Failure if any entry failed to parse or execute.
+        /// still run; the result is Failure if any entry failed to parse, find its script or execute.
         /// </summary>
         public override IActivityResult Run(IActivityExecutionContext context)
         {
@@ -57,8 +57,6 @@ namespace AM.Content.Activities
 
                         if (null != sqlScriptScript)
                         {
-                            // A missing file is logged and recorded in FailureMessage but does not
-                            // set HasException, so on its own it leaves the result as Success.
                             if (File.Exists(sqlScriptScript.SQLScript))
                             {
                                 try
@@ -84,6 +82,7 @@ namespace AM.Content.Activities
                                 this.FailureMessage = errorMessage.ToString();
 
                                 Log.Message(msg);
+                                HasException = true;
                             }
                         }
                         else

@@ -29,7 +29,7 @@ namespace AM.Content.Activities
 
         /// <summary>
         /// Runs every setup entry in order and keeps going after a failed one, so later scripts
-        /// still run; the result is Failure if any entry failed to parse or execute.
+        /// still run; the result is Failure if any entry failed to parse, find its script or execute.
         /// </summary>
         public override IActivityResult Run(IActivityExecutionContext context)
         {
@@ -61,8 +61,6 @@ namespace AM.Content.Activities
 
                         if (null != sqlScriptScript)
                         {
-                            // A missing file is recorded in FailureMessage but does not set
-                            // HasException, so on its own it leaves the result as Success.
                             if (File.Exists(sqlScriptScript.SQLScript))
                             {
                                 try
@@ -88,6 +86,7 @@ namespace AM.Content.Activities
                                 this.FailureMessage = errorMessage.ToString();
 
                                 Log.Message(msg);
+                                HasException = true;
                             }
                         }
                         else

@@ -72,8 +72,8 @@ namespace RAMServices.Client
         }
 
         /// <summary>
-        /// The identity argument is not used; the token is requested for the process identity. If
-        /// the users service is not working, this returns quietly without logging in.
+        /// The token is requested with the given identity on the channels. If the users service is
+        /// not working, this throws instead of logging in.
         /// </summary>
         public void LoginWithCredentials(WindowsIdentity identity)
         {
@@ -85,6 +85,7 @@ namespace RAMServices.Client
                 }
                 else
                 {
+                    Identity = identity;
                     if (UserService.IsServiceWorking())
                     {
                         SecureRAMServiceToken token = _users.RequestToken(GetIPAddress());
@@ -97,6 +98,10 @@ namespace RAMServices.Client
                         {
                             throw new Exception(token.ErrorMessage);
                         }
+                    }
+                    else
+                    {
+                        throw new Exception("Remote Users service is not working");
                     }
                 }
             }

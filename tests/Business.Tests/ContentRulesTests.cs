@@ -42,6 +42,16 @@ namespace RAM.Tests
         }
 
         [Fact]
+        public void AnAnswerThatHopsToATestActionScoresAsFail()
+        {
+            var boolean = new BooleanQuestion();
+            boolean.AddQuestionText("Is the firewall on?", null);
+            boolean.WhenTrue = ConditionResult.PASS;
+            boolean.SetHopRef("Yes", "ocil:org.example:testaction:2");
+            Assert.Equal(ConditionResult.FAIL, boolean.GetResult("Yes"));
+        }
+
+        [Fact]
         public void AuditEntriesNeedCategoryEventAndAddress()
         {
             Assert.Throws<ArgumentNullException>(() => AuditLogger.Append("", "Login", "c", "127.0.0.1"));

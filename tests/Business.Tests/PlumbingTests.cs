@@ -65,6 +65,15 @@ namespace RAM.Tests
 
             Assert.Throws<SqlException>(() => list.Save());
         }
+
+        [Fact]
+        public void AnInvitationForAChosenRecipientLooksThatUserUpInsteadOfMakingABlankOne()
+        {
+            invitations invitation = invitations.Newinvitations();
+            invitation.UserGUID = Guid.NewGuid();
+
+            Assert.Throws<SqlException>(() => invitation.User);
+        }
     }
 }
 

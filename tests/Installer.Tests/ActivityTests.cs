@@ -152,8 +152,10 @@ namespace RAM.Tests
             Assert.Contains("Result: Success", run.Output);
             Assert.Contains("StatusText: Complete", run.Output);
 
-            var content = Activity("AM.Content.Activities.ExecuteQuestionaireSQLScript", "<xml name='CSI.CSM.ExecSQLScripts'><SQLScript Script='" + Path_("missing.sql") + "' ConnectionString='Data Source=127.0.0.1,1'/></xml>");
-            Assert.Contains("Result: Success", content.Output);
+            string missing = "<xml name='CSI.CSM.ExecSQLScripts'><SQLScript Script='" + Path_("missing.sql") + "' ConnectionString='Data Source=127.0.0.1,1'/></xml>";
+            Assert.Contains("Result: Failure", Activity("AM.Content.Activities.ExecuteQuestionaireSQLScript", missing).Output);
+            Assert.Contains("Result: Failure", Activity("AM.Content.Activities.ExecuteQuestionaireSQLScriptNoTrans", missing).Output);
+            Assert.Contains("Result: Failure", Activity("AM.Activities.ExecuteSQLScriptActivity", "<bag>" + Bag("AM.Server.Expanded.SupportDir", _dir) + "</bag>" + missing).Output);
 
             File.WriteAllText(Path_("q.sql"), "SELECT 1\nGO\n");
             var unreachable = Activity("AM.Content.Activities.ExecuteQuestionaireSQLScript", "<xml name='CSI.CSM.ExecSQLScripts'><SQLScript Script='" + Path_("q.sql") + "' ConnectionString='Data Source=127.0.0.1,1;User ID=a;Password=b;Connect Timeout=1'/></xml>");
